@@ -251,8 +251,7 @@ class AdmobAds : IAdNetwork
                 {
                     Debug.Log(">>> AM:" + "running callback");
                 }
-                // The callback is passed the stored result field, not the result parameter.
-                adData[type].callback(adData[type].result);
+                adData[type].callback(result);
                 adData[type].callback = null;
             }
         }

@@ -1388,7 +1388,7 @@ public class SlimeCreator : MonoBehaviour
 
     // From the menu, the empty panel covers the screen for three frames while slime graphics are
     // off, before the creator closes.
-    if (slimer.GetAppState() == Slimer.SlimerState.Menu)
+    if (slimer.GetAppState() == AppState.Menu)
     {
       GameUtils.DeepChild(MainPanel, "EmptyPanel").SetActive(true);
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// Easing curves for Easings.Apply.
+/// </summary>
+public enum EaseFunc {
+    Linear,
+    SineEaseOut
+}

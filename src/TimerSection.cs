@@ -1,0 +1,7 @@
+/// <summary>
+/// Sections timed by AppTimer.
+/// </summary>
+public enum TimerSection {
+	questTime,
+	createTime
+}

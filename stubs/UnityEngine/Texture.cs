@@ -1,0 +1,165 @@
+// Stand-in for Unity's UnityEngine.Texture, Texture2D, TextureWrapMode and TextureFormat: pixels kept in memory (rows bottom-up, as Unity), PNG/JPEG decoded by StbImageSharp.
+using System;
+using StbImageSharp;
+
+namespace UnityEngine
+{
+    public enum TextureWrapMode
+    {
+        Repeat = 0,
+        Clamp = 1,
+        Mirror = 2,
+        MirrorOnce = 3
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5
+    }
+
+    public class Texture : Object
+    {
+        protected int m_Width;
+        protected int m_Height;
+        TextureWrapMode m_WrapMode = TextureWrapMode.Repeat;
+
+        public int width { get { return m_Width; } }
+        public int height { get { return m_Height; } }
+
+        public TextureWrapMode wrapMode
+        {
+            get { return m_WrapMode; }
+            set { m_WrapMode = value; }
+        }
+    }
+
+    public class Texture2D : Texture
+    {
+        Color[] pixels;
+        TextureFormat m_Format;
+
+        public Texture2D(int width, int height)
+            : this(width, height, TextureFormat.RGBA32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            if (width < 0 || height < 0)
+                throw new ArgumentException("Texture2D: width and height must not be negative");
+            m_Width = width;
+            m_Height = height;
+            m_Format = textureFormat;
+            pixels = new Color[width * height];
+        }
+
+        /// <summary>A texture of the given size filled with white (the blank placeholder for missing art).</summary>
+        internal static Texture2D Blank(int width, int height)
+        {
+            Texture2D t = new Texture2D(width, height);
+            for (int i = 0; i < t.pixels.Length; i++)
+                t.pixels[i] = Color.white;
+            return t;
+        }
+
+        public TextureFormat format { get { return m_Format; } }
+
+        /// <summary>All pixels, row by row from the bottom row up (a copy).</summary>
+        public Color[] GetPixels()
+        {
+            return (Color[])pixels.Clone();
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            if (colors == null)
+                throw new ArgumentNullException("colors");
+            if (colors.Length != pixels.Length)
+                throw new ArgumentException("Array size must be at least width*height");
+            Array.Copy(colors, pixels, pixels.Length);
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            if (m_Width == 0 || m_Height == 0)
+                return Color.clear;
+            x = Wrap(x, m_Width);
+            y = Wrap(y, m_Height);
+            return pixels[y * m_Width + x];
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
+                return;
+            pixels[y * m_Width + x] = color;
+        }
+
+        int Wrap(int v, int size)
+        {
+            if (wrapMode == TextureWrapMode.Clamp)
+                return Mathf.Clamp(v, 0, size - 1);
+            int m = v % size;
+            return m < 0 ? m + size : m;
+        }
+
+        /// <summary>Uploads to the GPU in Unity; nothing to do here.</summary>
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        {
+        }
+
+        /// <summary>Unity's Resize: new size and format, pixel contents undefined (cleared here).</summary>
+        public bool Resize(int width, int height)
+        {
+            m_Width = width;
+            m_Height = height;
+            pixels = new Color[width * height];
+            return true;
+        }
+
+        /// <summary>Replaces size and pixels with a decoded PNG or JPEG; false (texture unchanged) if it cannot be decoded.</summary>
+        public bool LoadImage(byte[] data, bool markNonReadable = false)
+        {
+            if (data == null || data.Length == 0)
+                return false;
+            ImageResult image;
+            try
+            {
+                image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            if (image == null || image.Data == null)
+                return false;
+
+            int w = image.Width, h = image.Height;
+            Color[] decoded = new Color[w * h];
+            byte[] d = image.Data;
+            for (int row = 0; row < h; row++)
+            {
+                // The image's rows go top-down; Unity's go bottom-up.
+                int src = row * w * 4;
+                int dst = (h - 1 - row) * w;
+                for (int x = 0; x < w; x++, src += 4)
+                    decoded[dst + x] = new Color(d[src] / 255f, d[src + 1] / 255f, d[src + 2] / 255f, d[src + 3] / 255f);
+            }
+            m_Width = w;
+            m_Height = h;
+            m_Format = TextureFormat.RGBA32;
+            pixels = decoded;
+            return true;
+        }
+
+        internal override Object Clone()
+        {
+            Texture2D copy = (Texture2D)base.Clone();
+            copy.pixels = (Color[])pixels.Clone();
+            return copy;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts as a fresh play: the engine and the game's static fields are reset, the save folder is new,
+/// and every error or exception logged during the test is collected.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly List<string> errors = new List<string>();
+    protected readonly List<string> log = new List<string>();
+    protected readonly string dataPath;
+
+    protected GameTest()
+    {
+        Engine.Reset(typeof(AudioManager).Assembly, typeof(Scene).Assembly);
+        dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataPath);
+        Application.persistentDataPath = dataPath;
+        Application.logMessageReceived += (msg, stack, type) =>
+        {
+            log.Add(msg);
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) errors.Add(msg);
+        };
+    }
+
+    /// <summary>Creates an object under parent (or at the root), with a RectTransform and the given components.</summary>
+    protected static GameObject Make(string name, GameObject parent, params Type[] components)
+    {
+        List<Type> types = new List<Type>(components);
+        types.Insert(0, typeof(RectTransform));
+        GameObject go = new GameObject(name, types.ToArray());
+        if (parent != null) go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    public void Dispose()
+    {
+        try { Directory.Delete(dataPath, true); } catch (IOException) { }
+    }
+}
