@@ -58,7 +58,8 @@ public static class Program
 ///   type NAME TEXT    sets an active InputField's text (onValueChanged), then ends the edit (onEndEdit)
 ///   touch SECONDS     a finger held on the slime, stirring it in a small circle, while frames run; then lifted
 ///   wait SECONDS      frames run for that long
-///   screen            the active objects under Canvas, indented, with their texts and [button] marks
+///   screen            the active objects under Canvas, indented by depth: texts in quotes, [button],
+///                     [input "text"], [slider value], and (alpha a) for a CanvasGroup below 1
 ///   quit              ends (so does the end of input)
 /// </summary>
 public static class Commands
@@ -195,6 +196,9 @@ public static class Commands
 		Text text = go.GetComponent<Text>();
 		if (text != null && !string.IsNullOrEmpty(text.text))
 			sb.Append(" \"" + Escape(text.text) + "\"");
+		Slider slider = go.GetComponent<Slider>();
+		if (slider != null)
+			sb.Append(" [slider " + slider.value.ToString("0.00", CultureInfo.InvariantCulture) + "]");
 		CanvasGroup group = go.GetComponent<CanvasGroup>();
 		if (group != null && group.alpha < 0.999f)
 			sb.Append(" (alpha " + group.alpha.ToString("0.00", CultureInfo.InvariantCulture) + ")");

@@ -138,19 +138,19 @@ public static class Scene
 
 		// The target slime's snapshot, shown after Play; it calls OnPreviewPlayFinish.
 		GameObject snapshot = Make("QuestTipSnapshot", panel, typeof(QuestTipSnapshot));
-		Make("TipSnapshotSlime", snapshot, typeof(SlimeInCanister), typeof(RawImage));
+		Canister("TipSnapshotSlime", snapshot);
 
 		// The tip button (with the target slime) and the tip panel.
 		GameObject tipButtons = Make("QuestTipButtonPanel", panel);
 		GameObject tip = Btn("TipButton", tipButtons, quest, "ShowTip").gameObject;
-		Make("TipButtonSlime", tip, typeof(SlimeInCanister), typeof(RawImage));
+		Canister("TipButtonSlime", tip);
 		Size(Make("Mask", tipButtons, typeof(Image)), 160, 160, 400, 700);
 		Make("ArrowAnchor", tipButtons, typeof(Image));
 		tipButtons.SetActive(false);
 
 		GameObject tipPanel = Make("QuestTipPanel", panel, typeof(CanvasGroup));
 		GameObject inner = Make("InnerPanel", tipPanel, typeof(Image));
-		Make("TipSlime", inner, typeof(SlimeInCanister), typeof(RawImage));
+		Canister("TipSlime", inner);
 		Btn("TipHide", inner, quest, "HideTip");
 		tipPanel.SetActive(false);
 
@@ -227,7 +227,8 @@ public static class Scene
 
 		GameObject reward = Make("QuestRewardPanel", panel, typeof(Image));
 		Txt("QuestRewardText", reward, "Unlocked!");
-		GameObject rewardIcon = Make("RewardButtonIcon", reward, typeof(Image), typeof(CreateElementButton));
+		GameObject rewardIcon = Make("RewardButtonIcon", reward, typeof(Image));
+		ElementButton(rewardIcon);
 		Txt("Label", rewardIcon);
 		Make("Icon", rewardIcon, typeof(Image));
 		Btn("RewardContinue", reward, quest, "OnPlayContinue");
@@ -491,13 +492,34 @@ public static class Scene
 	{
 		GameObject go = Make(name, parent, typeof(Image), typeof(Button));
 		Size(go, 200, 200, 0, 0);
-		CreateElementButton element = go.AddComponent<CreateElementButton>();
+		CreateElementButton element = ElementButton(go);
 		Txt("Label", go);
 		Make("Icon", go, typeof(Image));
 		Button button = go.GetComponent<Button>();
 		button.onClick.AddPersistentListener(audioManager, "PlayElementSelect");
 		button.onClick.AddPersistentListener(target, method, element);
 		return go;
+	}
+
+	/// <summary>
+	/// A CreateElementButton as the Unity scene holds it: Unity's serializer gives its
+	/// [Serializable] data fields empty instances, never null (the quest's onboarding reads
+	/// createColorData on element buttons and createElementData on colour buttons).
+	/// </summary>
+	static CreateElementButton ElementButton(GameObject go)
+	{
+		CreateElementButton element = go.AddComponent<CreateElementButton>();
+		element.createElementData = new CreateElementData();
+		element.createColorData = new CreateColorData();
+		element.createColorData.colors = new List<Color>();
+		return element;
+	}
+
+	/// <summary>The target slime's icon with its name (SlimeInCanister).</summary>
+	static void Canister(string name, GameObject parent)
+	{
+		GameObject go = Make(name, parent, typeof(RawImage), typeof(SlimeInCanister));
+		Txt("CanisterLabel", go);
 	}
 
 	/// <summary>The badges the creator shows on base and decoration buttons.</summary>

@@ -90,7 +90,7 @@ public class MusicManager : MonoBehaviour
         foreach (var track in tracks)
         {
             // Fading from the present volumes keeps an interrupted fade from jumping.
-            track.startVolume = track.audioSource.volume;            
+            track.startVolume = volume > 0f ? track.audioSource.volume / volume : 0f;            
         }
 
         fadeDuration = duration;

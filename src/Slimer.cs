@@ -453,6 +453,7 @@ public class Slimer : MonoBehaviour
     ChangeSlime(name);
     EnableSlimeGraphics();
     PlayerPrefs.SetString(LAST_SLIME_KEY, slimeName);
+    PlayerPrefs.Save();
 
     MainMenu.SetActive(true);
     OnboardPanel.SetActive(PlayerPrefs.GetInt(ONBOARD_DONE_KEY, 0) == 0);

@@ -102,8 +102,10 @@ public class AudioTests : GameTest
         Engine.Run(1f);
 
         music.FadeTo("", 0f, 0.5f);
-        Engine.Run(0.25f);
         AudioSource quest = music.tracks[0].audioSource;
+        Engine.RunFrames(1);
+        Assert.InRange(quest.volume, 0.75f, 0.8f); // the fade starts from the present volume, with no jump
+        Engine.Run(0.25f);
         Assert.True(quest.isPlaying);
         Assert.InRange(quest.volume, 0.2f, 0.6f);
         Engine.Run(0.35f);

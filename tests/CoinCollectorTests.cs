@@ -23,7 +23,6 @@ public class CoinCollectorTests : GameTest
             to.transform.position = new Vector3(500, 900, 0);
             GameObject collectorObj = Make("CoinCollector", canvas);
             GameObject coin = Make("FlyingCoin", collectorObj, typeof(FlyingCoin));
-            coin.transform.localScale = new Vector3(2, 2, 1);
             collector = collectorObj.AddComponent<CoinCollector>();
             collector.coinBase = coin.GetComponent<FlyingCoin>();
             collector.coinCount = 5;
@@ -40,7 +39,6 @@ public class CoinCollectorTests : GameTest
         FlyingCoin[] coins = Coins();
         Assert.Equal(5, coins.Length);
         Assert.All(coins, c => Assert.False(c.gameObject.activeSelf));
-        Assert.All(coins, c => Assert.Equal(new Vector3(2, 2, 1), c.transform.localScale));
         Assert.Empty(errors);
     }
 

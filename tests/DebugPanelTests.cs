@@ -41,11 +41,11 @@ public class DebugPanelTests : GameTest
     {
         Build();
         Engine.Run(1f);
-        Assert.Equal("", Label("FPSLabel") ?? "");
+        Assert.Equal("", Label("FPSLabel"));
 
         panel.Open();
         Engine.Run(0.1f);
-        Assert.Equal("", Label("FPSLabel") ?? "");
+        Assert.Equal("", Label("FPSLabel"));
         Engine.Run(0.15f);
 
         Assert.Equal("FPS: 60.00", Label("FPSLabel"));

@@ -15,19 +15,37 @@ namespace UnityEngine
         /// <summary>Path of a JSON object file ({"key": value, ...}); null = no remote settings. Default: $REMOTE_SETTINGS_FILE.</summary>
         public static string file = Environment.GetEnvironmentVariable("REMOTE_SETTINGS_FILE");
 
-        static Dictionary<string, JsonElement> values = new Dictionary<string, JsonElement>();
+        static Dictionary<string, JsonElement> loadedValues = null;
+
+        /// <summary>As Unity keeps the last fetched values, they can be read before the startup load (the file is read at first use).</summary>
+        static Dictionary<string, JsonElement> values
+        {
+            get
+            {
+                if (loadedValues == null) Load();
+                return loadedValues;
+            }
+        }
 
         /// <summary>Called by the engine once after the scene's objects woke: loads the file, then raises Updated.</summary>
         internal static void LoadAndRaise()
         {
-            values = new Dictionary<string, JsonElement>();
+            Load();
+            UpdatedEventHandler handler = Updated;
+            if (handler != null)
+                handler();
+        }
+
+        static void Load()
+        {
+            loadedValues = new Dictionary<string, JsonElement>();
             if (!string.IsNullOrEmpty(file))
             {
                 try
                 {
                     Dictionary<string, JsonElement> loaded = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file));
                     if (loaded != null)
-                        values = loaded;
+                        loadedValues = loaded;
                 }
                 catch (Exception e)
                 {
@@ -36,9 +54,6 @@ namespace UnityEngine
                     Debug.LogWarning("RemoteSettings: cannot read " + file + ": " + e.Message);
                 }
             }
-            UpdatedEventHandler handler = Updated;
-            if (handler != null)
-                handler();
         }
 
         public static bool HasKey(string key)
