@@ -44,3 +44,36 @@ public abstract class GameTest : IDisposable
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }
 }
+
+/// <summary>A test that plays through the example's scene, driven by the host's commands (tap, type, touch, wait, screen).</summary>
+public abstract class SceneTest : GameTest
+{
+    /// <summary>Starts the game, with the given remote settings (e.g. "\"EconomicsActive\": true") when there are any.</summary>
+    protected void StartGame(string remoteSettings = null)
+    {
+        if (remoteSettings != null)
+        {
+            RemoteSettings.file = Path.Combine(dataPath, "remote.json");
+            File.WriteAllText(RemoteSettings.file, "{" + remoteSettings + "}");
+        }
+        Commands.Start();
+    }
+
+    /// <summary>Runs each command line; returns what they printed.</summary>
+    protected string Do(params string[] lines)
+    {
+        string output = "";
+        foreach (string line in lines) output += Commands.Run(line);
+        return output;
+    }
+
+    protected string Screen() { return Commands.Run("screen"); }
+
+    protected static GameObject Find(string name)
+    {
+        foreach (GameObject go in Engine.AllGameObjects())
+            if (go.name == name) return go;
+        return null;
+    }
+}
+
