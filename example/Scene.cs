@@ -253,6 +253,7 @@ public static class Scene
 		Size(protoButtons, ScreenWidth, 200, 0, 0);
 		protoScroll.GetComponent<ScrollRect>().content = (RectTransform)protoButtons.transform;
 		GameObject proto = ElementTemplate("CreateProtoButtonBase", protoButtons, creator, "OnCreateProto");
+		((RectTransform)proto.transform).pivot = new Vector2(0, 0.5f); // left-pivoted: ScrollToElement reads x as the left edge
 		proto.AddComponent<CanvasGroup>();
 		ElementBadges(proto, true);
 

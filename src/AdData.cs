@@ -8,9 +8,4 @@ using UnityEngine.Advertisements;
 public class AdData {
   public Action<ShowResult> callback;
   public bool isReady;
-  /// <summary>
-  /// Read by the first commit's AdmobAds (see GAPS 0.6); nothing assigns it, so it stays
-  /// default(ShowResult).
-  /// </summary>
-  public ShowResult result;
 }

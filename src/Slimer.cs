@@ -326,6 +326,7 @@ public class Slimer : MonoBehaviour
     if (Economics.Instance != null && MainMenu.activeSelf)
     {
       Economics.Instance.InfoPanelShow(true);
+      Economics.Instance.AddCredits(0);
     }
   }
 
