@@ -450,14 +450,14 @@ public static class Scene
 	// ---------------------------------------------------------------------------------------------
 	// Shared parts
 
-	/// <summary>StirSlider, StirExamplePanel and StirSlimePanel/Titles: one set each in QuestPanel and CreatePanel.</summary>
+	/// <summary>StirSlider, and StirSlimePanel with StirExamplePanel and Titles: one set each in QuestPanel and CreatePanel.</summary>
 	static void StirPanels(GameObject panel)
 	{
 		Make("StirSlider", panel, typeof(Slider));
-		GameObject example = Make("StirExamplePanel", panel, typeof(Image));
+		GameObject stir = Make("StirSlimePanel", panel);
+		GameObject example = Make("StirExamplePanel", stir, typeof(Image));
 		Txt("StirExampleText", example, "Stir the slime with your finger");
 		example.SetActive(false);
-		GameObject stir = Make("StirSlimePanel", panel);
 		GameObject titles = Make("Titles", stir);
 		Txt("TextProto", titles, "Stir the slime");
 		Txt("TextColor", titles, "Stir in the color");
