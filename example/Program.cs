@@ -133,7 +133,7 @@ public static class Commands
 		Button button = FindActive<Button>(name);
 		if (button == null)
 			return "no active button " + name;
-		if (!IsInteractable(button))
+		if (!button.IsInteractable())
 			return "button " + name + " is not interactable";
 		button.onClick.Invoke();
 		Engine.Frame();
@@ -155,7 +155,7 @@ public static class Commands
 	/// <summary>A finger held on the slime for that many seconds, moving in a small circle each frame, then lifted.</summary>
 	public static string Touch(float seconds)
 	{
-		int frames = Mathf.CeilToInt(seconds / Time.FrameSeconds - 0.001f);
+		int frames = Engine.FramesFor(seconds);
 		LeanFinger finger = LeanTouch.AddFinger(SlimePoint);
 		for (int i = 0; i < frames; i++)
 		{
@@ -189,7 +189,7 @@ public static class Commands
 
 		Button button = go.GetComponent<Button>();
 		if (button != null)
-			sb.Append(IsInteractable(button) ? " [button]" : " [button, not interactable]");
+			sb.Append(button.IsInteractable() ? " [button]" : " [button, not interactable]");
 		InputField field = go.GetComponent<InputField>();
 		if (field != null)
 			sb.Append(" [input \"" + Escape(field.text) + "\"]");
@@ -206,12 +206,6 @@ public static class Commands
 
 		foreach (Transform child in go.transform)
 			Print(child.gameObject, depth + 1, sb);
-	}
-
-	/// <summary>As Unity's Selectable: the button's own flag, and the CanvasGroups above it.</summary>
-	public static bool IsInteractable(Button button)
-	{
-		return button.IsInteractable();
 	}
 
 	/// <summary>The first active object named name (in creation order) that holds a T.</summary>

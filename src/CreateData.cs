@@ -25,13 +25,13 @@ public class CreateData {
     public List<CreateColorData> decoColors = new List<CreateColorData>();
 
     [NonSerialized]
-    public Dictionary<string, CreateElementData> allProtos = new Dictionary<string, CreateElementData>();
+    public Dictionary<string, CreateElementData> allProtos;
     [NonSerialized]
-    public Dictionary<string, CreateColorData> allProtoColors = new Dictionary<string, CreateColorData>();
+    public Dictionary<string, CreateColorData> allProtoColors;
     [NonSerialized]
-    public Dictionary<string, CreateElementData> allDecos = new Dictionary<string, CreateElementData>();
+    public Dictionary<string, CreateElementData> allDecos;
     [NonSerialized]
-    public Dictionary<string, CreateColorData> allDecoColors = new Dictionary<string, CreateColorData>();
+    public Dictionary<string, CreateColorData> allDecoColors;
 
     static CreateData Load() {
         TextAsset asset = Resources.Load<TextAsset>("CreateData");
@@ -65,11 +65,22 @@ public class CreateData {
     /// <summary>
     /// Makes every base and decoration free.
     /// </summary>
-    public void ZeroAllCosts() {
-        foreach(CreateElementData e in protos) {
-            e.cost = 0;
+    /// <summary>
+    /// The bases, then the decorations.
+    /// </summary>
+    IEnumerable<CreateElementData> Elements {
+        get {
+            foreach(CreateElementData e in protos) {
+                yield return e;
+            }
+            foreach(CreateElementData e in decos) {
+                yield return e;
+            }
         }
-        foreach(CreateElementData e in decos) {
+    }
+
+    public void ZeroAllCosts() {
+        foreach(CreateElementData e in Elements) {
             e.cost = 0;
         }
     }
@@ -79,10 +90,7 @@ public class CreateData {
     /// </summary>
     public int GetTotalCost() {
         int total = 0;
-        foreach(CreateElementData e in protos) {
-            total += e.cost;
-        }
-        foreach(CreateElementData e in decos) {
+        foreach(CreateElementData e in Elements) {
             total += e.cost;
         }
         return total;
@@ -93,11 +101,7 @@ public class CreateData {
     /// who had them all before purchases and quest rewards existed. Time locks are left alone.
     /// </summary>
     public void UnlockAll() {
-        foreach(CreateElementData e in protos) {
-            e.MarkPurchased();
-            e.QuestUnlock();
-        }
-        foreach(CreateElementData e in decos) {
+        foreach(CreateElementData e in Elements) {
             e.MarkPurchased();
             e.QuestUnlock();
         }

@@ -83,7 +83,8 @@ public static class GameUtils {
     public static List<T> FindDeepChildren<T>(Transform parent) where T : Component {
         var result = new List<T>();
         if (parent != null) {
-            CollectComponents(parent, result);
+            result.AddRange(parent.GetComponentsInChildren<T>(true));
+            result.RemoveAll(c => c.transform == parent);
         }
         return result;
     }
@@ -95,14 +96,6 @@ public static class GameUtils {
                 result.Add(child);
             }
             CollectByName(child, name, result);
-        }
-    }
-
-    private static void CollectComponents<T>(Transform parent, List<T> result) where T : Component {
-        for (int i = 0; i < parent.childCount; ++i) {
-            Transform child = parent.GetChild(i);
-            result.AddRange(child.gameObject.GetComponents<T>());
-            CollectComponents(child, result);
         }
     }
 

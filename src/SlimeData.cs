@@ -62,7 +62,7 @@ public class SlimeData
     {
       s.ClearDecorations();
     }
-    s.SetDecoration(s.currentDecoIndex, CreateDecorationEntry());
+    ApplyChildrenTemp(s);
   }
 
   /// <summary>

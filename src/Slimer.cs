@@ -227,7 +227,7 @@ public class Slimer : MonoBehaviour
       return false;
     }
     Vector2 p = instance.ScreenToSlime(finger.ScreenPosition);
-    return p.x * p.x + p.y * p.y <= 1f;
+    return p.sqrMagnitude <= 1f;
   }
 
   public void Awake()
@@ -806,12 +806,10 @@ public class Slimer : MonoBehaviour
 
         int i = y * TEXTURE_SIZE + x;
         reusablePixels[i] = col;
-        float h, s, v;
-        Color.RGBToHSV(col, out h, out s, out v);
-        defaultHSVs[i] = new float[] { h, s, v };
-        hueSum += h;
-        satSum += s;
-        valSum += v;
+        defaultHSVs[i] = GameUtils.GetColorHSV(col);
+        hueSum += defaultHSVs[i][0];
+        satSum += defaultHSVs[i][1];
+        valSum += defaultHSVs[i][2];
       }
     }
     defaultTextureHue = hueSum / count;
@@ -1003,7 +1001,7 @@ public class Slimer : MonoBehaviour
       v = Mathf.Min(vecData.Length - 1, (int)UnityEngine.Random.Range(0f, vecData.Length));
       rest = RestPosition(v);
     }
-    while (rest.x * rest.x + rest.y * rest.y > 0.9f * 0.9f);
+    while (rest.sqrMagnitude > 0.9f * 0.9f);
 
     go.transform.position = VertexWorldPosition(v);
     return new ChildSlime(go, v);
@@ -1171,8 +1169,8 @@ public class Slimer : MonoBehaviour
         last = p;
         OnSlimeTouchStart();
       }
-      Vector2 delta = new Vector2(p.x - last.x, p.y - last.y);
-      if (delta.x * delta.x + delta.y * delta.y > 1e-6f)
+      Vector2 delta = p - last;
+      if (delta.sqrMagnitude > 1e-6f)
       {
         swiping = true;
       }
@@ -1256,7 +1254,7 @@ public class Slimer : MonoBehaviour
       velocity = (velocity + offset * (-spring * dt)) * damping;
       offset = offset + velocity * dt;
 
-      float length = Mathf.Sqrt(offset.x * offset.x + offset.y * offset.y + offset.z * offset.z);
+      float length = offset.magnitude;
       if (length > maxOffset)
       {
         offset = length > 0f ? offset * (maxOffset / length) : Vector3.zero;
@@ -1276,8 +1274,7 @@ public class Slimer : MonoBehaviour
 
     for (int i = 0; i < vecData.Length; i++)
     {
-      Vector3 velocity = vecData[i].velocity;
-      total += Mathf.Sqrt(velocity.x * velocity.x + velocity.y * velocity.y + velocity.z * velocity.z);
+      total += vecData[i].velocity.magnitude;
     }
     return total;
   }

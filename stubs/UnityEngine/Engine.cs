@@ -17,7 +17,7 @@ namespace UnityEngine
         private static List<KeyValuePair<int, Action>> scheduled = new List<KeyValuePair<int, Action>>();
         private static List<Object> pendingDestroy = new List<Object>();
         private static bool loading = false;
-        private static Dictionary<string, MethodInfo> messageCache = new Dictionary<string, MethodInfo>();
+        private static Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
 
         internal static void Register(GameObject go) { objects.Add(go); }
         internal static void Register(Component c) { components.Add(c); }
@@ -45,7 +45,13 @@ namespace UnityEngine
 
         public static void Run(float seconds)
         {
-            RunFrames(Mathf.CeilToInt(seconds / Time.FrameSeconds - 0.001f));
+            RunFrames(FramesFor(seconds));
+        }
+
+        /// <summary>How many frames last that many seconds.</summary>
+        public static int FramesFor(float seconds)
+        {
+            return Mathf.CeilToInt(seconds / Time.FrameSeconds - 0.001f);
         }
 
         /// <summary>Calls the action that many frames from now, after that frame's Updates.</summary>
@@ -294,7 +300,7 @@ namespace UnityEngine
 
         private static MethodInfo FindMessage(Type type, string name, int argc)
         {
-            string key = type.FullName + "." + name + "/" + argc;
+            (Type, string, int) key = (type, name, argc);
             MethodInfo found;
             if (messageCache.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour); t = t.BaseType)
