@@ -47,6 +47,7 @@ public static class Program
 				Console.Error.WriteLine(e);
 			}
 		}
+		Commands.Quit();
 		return failed ? 1 : 0;
 	}
 }
@@ -60,7 +61,7 @@ public static class Program
 ///   wait SECONDS      frames run for that long
 ///   screen            the active objects under Canvas, indented by depth: texts in quotes, [button],
 ///                     [input "text"], [slider value], and (alpha a) for a CanvasGroup below 1
-///   quit              ends (so does the end of input)
+///   quit              ends (so does the end of input), after Quit
 /// </summary>
 public static class Commands
 {
@@ -85,6 +86,16 @@ public static class Commands
 			Application.persistentDataPath = dataPath;
 		Scene.Load();
 		Engine.RunFrames(START_FRAMES);
+	}
+
+	/// <summary>
+	/// What the host does when the app goes away: the scripts get OnApplicationPause(true), and
+	/// PlayerPrefs are saved, as Unity saves them at quit.
+	/// </summary>
+	public static void Quit()
+	{
+		Engine.Pause(true);
+		PlayerPrefs.Save();
 	}
 
 	public static bool IsQuit(string line)
@@ -120,8 +131,6 @@ public static class Commands
 				return string.Empty;
 			case "screen":
 				return Screen();
-			case "quit":
-				return string.Empty;
 			default:
 				return "unknown command: " + trimmed;
 		}

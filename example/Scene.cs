@@ -19,9 +19,6 @@ public static class Scene
 	public const float ScreenWidth = 1080f;
 	public const float ScreenHeight = 1920f;
 
-	/// <summary>The objects created at the top level, in creation order (Commands searches below them).</summary>
-	public static List<GameObject> Roots = new List<GameObject>();
-
 	public static GameObject Slime;
 	public static GameObject Canvas;
 
@@ -35,18 +32,16 @@ public static class Scene
 
 	public static void Build()
 	{
-		Roots = new List<GameObject>();
-
 		// The slime comes first, so that Slimer wakes before Economics and AdManager.
-		Slime = Root(new GameObject("Slime"));
+		Slime = new GameObject("Slime");
 		Slimer slimer = Slime.AddComponent<Slimer>();
 		QuestManager quest = Slime.AddComponent<QuestManager>();
 		SlimeCreator creator = Slime.AddComponent<SlimeCreator>();
 		Slime.AddComponent<MeshRenderer>();
-		slimer.Bowl = Root(new GameObject("Bowl", typeof(MeshRenderer)));
+		slimer.Bowl = new GameObject("Bowl", typeof(MeshRenderer));
 
 		// Managers (not UI).
-		audioManager = Root(new GameObject("AudioManager")).AddComponent<AudioManager>();
+		audioManager = new GameObject("AudioManager").AddComponent<AudioManager>();
 		audioManager.clips = new List<ManagedAudioClip>();
 		foreach (string clip in new string[] { "BtnClick", "ElemSelect", "Reward", "Complete", "GetEnergy", "BuyDIYElement" })
 		{
@@ -56,18 +51,18 @@ public static class Scene
 			audioManager.clips.Add(managed);
 		}
 
-		MusicManager music = Root(new GameObject("MusicManager")).AddComponent<MusicManager>();
+		MusicManager music = new GameObject("MusicManager").AddComponent<MusicManager>();
 		Track track = new Track();
 		track.id = "quest-game";
 		track.clip = Clip("quest-game", 60f);
 		music.tracks = new List<Track>();
 		music.tracks.Add(track);
 
-		Root(new GameObject("Economics")).AddComponent<Economics>();
-		Root(new GameObject("AdManager")).AddComponent<AdManager>();
+		new GameObject("Economics").AddComponent<Economics>();
+		new GameObject("AdManager").AddComponent<AdManager>();
 
 		// The UI.
-		Canvas = Root(new GameObject("Canvas", typeof(RectTransform), typeof(UnityEngine.Canvas)));
+		Canvas = new GameObject("Canvas", typeof(RectTransform), typeof(UnityEngine.Canvas));
 		RectTransform canvasRect = (RectTransform)Canvas.transform;
 		canvasRect.sizeDelta = new Vector2(ScreenWidth, ScreenHeight);
 		canvasRect.position = new Vector3(ScreenWidth / 2, ScreenHeight / 2, 0);
@@ -163,9 +158,8 @@ public static class Scene
 		GameObject overlay = Make("QuestOnboardPanelOverlay", panel, typeof(Image));
 		Stretch(overlay);
 		Make("Clones", overlay);
-		Make("Arrow", overlay, typeof(Image));
 		Txt("Description", overlay);
-		Make("ArrowAnchor", overlay);
+		Make("Arrow", Make("ArrowAnchor", overlay), typeof(Image));
 		Txt("TipSlimeLabel", overlay);
 		overlay.SetActive(false);
 
@@ -198,15 +192,8 @@ public static class Scene
 		GameObject childrenList = HorizontalList("ChildrenScrollRect", childrenPanel);
 		ElementTemplate("QuestDecoButtonBase", childrenList, quest, "OnQuestChildren");
 
-		GameObject childColorPanel = Make("QuestChildrenColorPanel", panel, typeof(Image), typeof(AudioSource));
-		childColorPanel.GetComponent<AudioSource>().clip = Clip("ChildColor", 0.2f);
-		// The colour list comes first: its first button is the one the quest uses as preview swatch.
-		GameObject childColorList = HorizontalList("ChildColorScollRect", childColorPanel);
-		GameObject decoColor = ElementTemplate("QuestDecoColorButtonBase", childColorList, quest, "OnChangeChildColor");
-		Make("Selector", decoColor, typeof(Image)).SetActive(false);
-		Txt("TitleChoose", childColorPanel, "Choose Color");
-		Txt("TitleNoChoose", childColorPanel, "Decoration");
-		DecoPreview(childColorPanel);
+		GameObject childColorPanel = ChildColorPanel("QuestChildrenColorPanel", panel, p => HorizontalList("ChildColorScollRect", p),
+			"QuestDecoColorButtonBase", quest);
 		Btn("QuestChildColorDone", childColorPanel, quest, "OnQuestChildColorDone");
 		Btn("QuestChildrenColorClose", childColorPanel, quest, "OnQuestChildrenColorClose");
 		childColorPanel.SetActive(false);
@@ -268,15 +255,8 @@ public static class Scene
 		GameObject deco = ElementTemplate("CreateDecoButtonBase", decoButtons, creator, "OnCreateChildren");
 		ElementBadges(deco, false);
 
-		GameObject childColorPanel = Make("CreateChildrenColorPanel", panel, typeof(Image), typeof(AudioSource));
-		childColorPanel.GetComponent<AudioSource>().clip = Clip("ChildColor", 0.2f);
-		GameObject childColorScroll = Make("ChildColorScollRect", childColorPanel);
-		GameObject decoColorButtons = Make("CreateDecoColorButtons", childColorScroll, typeof(HorizontalLayoutGroup));
-		GameObject decoColor = ElementTemplate("CreateDecoColorButtonBase", decoColorButtons, creator, "OnChangeChildColor");
-		Make("Selector", decoColor, typeof(Image)).SetActive(false);
-		Txt("TitleChoose", childColorPanel, "Choose Color");
-		Txt("TitleNoChoose", childColorPanel, "Decoration");
-		DecoPreview(childColorPanel);
+		GameObject childColorPanel = ChildColorPanel("CreateChildrenColorPanel", panel,
+			p => Make("CreateDecoColorButtons", Make("ChildColorScollRect", p), typeof(HorizontalLayoutGroup)), "CreateDecoColorButtonBase", creator);
 		Btn("CreateChildColorDone", childColorPanel, creator, "OnCreateChildColorDone");
 		Button back = Btn("CreateChildColorCancel", childColorPanel, creator, "OnCancelChildColor");
 		back.onClick.AddPersistentListener(childColorPanel, "SetActive", false);
@@ -400,7 +380,7 @@ public static class Scene
 		collector.flyTo = GameUtils.FindDeepChild(Canvas, "CreditText");
 		collectorObj.SetActive(false);
 
-		MustInit mustInit = Root(new GameObject("MustInit")).AddComponent<MustInit>();
+		MustInit mustInit = new GameObject("MustInit").AddComponent<MustInit>();
 		mustInit.mustAwake = new List<GameObject>();
 		mustInit.mustAwake.Add(collectorObj);
 	}
@@ -465,6 +445,23 @@ public static class Scene
 		stir.SetActive(false);
 	}
 
+	/// <summary>
+	/// A decoration colour panel (QuestPanel's and CreatePanel's): the colour list that list builds in it, first, as
+	/// its first button is the one the quest uses as preview swatch; the colour template with its Selector; the titles
+	/// and the decoration preview.
+	/// </summary>
+	static GameObject ChildColorPanel(string name, GameObject parent, Func<GameObject, GameObject> list, string template, Object target)
+	{
+		GameObject panel = Make(name, parent, typeof(Image), typeof(AudioSource));
+		panel.GetComponent<AudioSource>().clip = Clip("ChildColor", 0.2f);
+		GameObject color = ElementTemplate(template, list(panel), target, "OnChangeChildColor");
+		Make("Selector", color, typeof(Image)).SetActive(false);
+		Txt("TitleChoose", panel, "Choose Color");
+		Txt("TitleNoChoose", panel, "Decoration");
+		DecoPreview(panel);
+		return panel;
+	}
+
 	/// <summary>Preview/PreviewDecos/D0..D2: the decoration preview of a colour panel.</summary>
 	static void DecoPreview(GameObject colorPanel)
 	{
@@ -494,6 +491,7 @@ public static class Scene
 		GameObject go = Make(name, parent, typeof(Image), typeof(Button));
 		Size(go, 200, 200, 0, 0);
 		CreateElementButton element = ElementButton(go);
+		Make("TutorialBG", go, typeof(Image)).SetActive(false);
 		Txt("Label", go);
 		Make("Icon", go, typeof(Image));
 		Button button = go.GetComponent<Button>();
@@ -538,12 +536,6 @@ public static class Scene
 
 	// ---------------------------------------------------------------------------------------------
 	// Helpers
-
-	static GameObject Root(GameObject go)
-	{
-		Roots.Add(go);
-		return go;
-	}
 
 	/// <summary>A UI object (RectTransform) under parent, with the given components.</summary>
 	public static GameObject Make(string name, GameObject parent, params Type[] components)

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 /// <summary>
 /// One quest level as listed in QuestData.json: the answers, and the options offered for each
 /// step. An empty options list skips that step. "None" as an answer means no colour or no
-/// decoration. QuestManager also uses this class for the player's picks and for the scored
+/// decoration; a decoration colour answer defaults to "Default", the decoration's own colours
+/// (as the data gives for a decoration with no colour to choose). QuestManager also uses this class for the player's picks and for the scored
 /// results ("right", "wrong" or "na" in each answer, the level's outcome in levelName).
 /// </summary>
 [Serializable]
@@ -26,9 +27,9 @@ public class ChallengeData {
     public string protoAnswer = "None";
     public string protoColorAnswer = "None";
     public string decoAnswer = "None";
-    public string decoColorAnswer = "None";
+    public string decoColorAnswer = "Default";
     public string decoAnswer2 = "None";
-    public string decoColorAnswer2 = "None";
+    public string decoColorAnswer2 = "Default";
 
     public List<string> protoOptions = new List<string>();
     public List<string> protoColorOptions = new List<string>();

@@ -63,9 +63,6 @@ public class CreateData {
     }
 
     /// <summary>
-    /// Makes every base and decoration free.
-    /// </summary>
-    /// <summary>
     /// The bases, then the decorations.
     /// </summary>
     IEnumerable<CreateElementData> Elements {

@@ -27,39 +27,30 @@ public class FlyingCoin : MonoBehaviour {
   /// </summary>
   public void Fly(Vector3 from, Vector3 to) {
     ++flight;
-    CoinCollector collector = CoinCollector.Instance;
-    MonoBehaviour runner = collector != null ? (MonoBehaviour)collector : this;
-    runner.StartCoroutine(FlyCR(flight, collector, from, to));
+    CoinCollector.Instance.StartCoroutine(FlyCR(flight, CoinCollector.Instance, from, to));
   }
 
   private IEnumerator FlyCR(int myFlight, CoinCollector collector, Vector3 from, Vector3 to) {
-    float xJitter = collector != null ? collector.xJitter : 0f;
-    float yJitter = collector != null ? collector.yJitter : 0f;
-    float minFlyDuration = collector != null ? collector.minFlyDuration : 0.3f;
-    float maxFlyDuration = collector != null ? collector.maxFlyDuration : 0.9f;
-    float maxWaitAppear = collector != null ? collector.maxWaitAppear : 0f;
-    float maxWaitFly = collector != null ? collector.maxWaitFly : 0f;
-
-    float wait = UnityEngine.Random.Range(0f, maxWaitAppear);
+    float wait = UnityEngine.Random.Range(0f, collector.maxWaitAppear);
     for (float t = 0f; t < wait; t += Time.deltaTime) {
       yield return null;
       if (myFlight != flight) yield break;
     }
 
     Vector3 start = from + new Vector3(
-      UnityEngine.Random.Range(-xJitter, xJitter),
-      UnityEngine.Random.Range(-yJitter, yJitter),
+      UnityEngine.Random.Range(-collector.xJitter, collector.xJitter),
+      UnityEngine.Random.Range(-collector.yJitter, collector.yJitter),
       0f);
     transform.position = start;
     gameObject.SetActive(true);
 
-    wait = UnityEngine.Random.Range(0f, maxWaitFly);
+    wait = UnityEngine.Random.Range(0f, collector.maxWaitFly);
     for (float t = 0f; t < wait; t += Time.deltaTime) {
       yield return null;
       if (myFlight != flight) yield break;
     }
 
-    float duration = UnityEngine.Random.Range(minFlyDuration, maxFlyDuration);
+    float duration = UnityEngine.Random.Range(collector.minFlyDuration, collector.maxFlyDuration);
     float elapsed = 0f;
     while (elapsed < duration) {
       yield return null;

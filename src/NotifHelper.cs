@@ -4,8 +4,7 @@
 public static class NotifHelper
 {
   /// <summary>
-  /// With DEBUG_NOTIFICATION the locks shrink to single minutes. Off in the game; a static field
-  /// rather than a const so that a test may turn it on.
+  /// With DEBUG_NOTIFICATION the locks shrink to single minutes. Off in the game.
   /// </summary>
-  public static bool DEBUG_NOTIFICATION = false;
+  public const bool DEBUG_NOTIFICATION = false;
 }

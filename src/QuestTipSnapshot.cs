@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// The snapshot of the level's target slime shown when the player presses Play in the preview.
-/// Show(delay) shows this object after the delay; when its short show ends it hides and calls
-/// QuestManager.Instance.OnPreviewPlayFinish, which moves the quest on to the bowl.
+/// Show(delay) shows this object after the delay and calls QuestManager.Instance.OnPreviewPlayFinish,
+/// which renders the slime into the snapshot and moves the quest on to the bowl; after its short
+/// show it hides. A quest that has ended by then is not moved on.
 /// </summary>
 public class QuestTipSnapshot : MonoBehaviour {
   /// <summary>
@@ -23,12 +24,7 @@ public class QuestTipSnapshot : MonoBehaviour {
   /// </summary>
   public void Show(float delay) {
     ++showId;
-    QuestManager runner = QuestManager.Instance;
-    if (runner == null) {
-      Debug.LogError("QuestTipSnapshot.Show: no QuestManager");
-      return;
-    }
-    runner.StartCoroutine(ShowCR(showId, delay));
+    QuestManager.Instance.StartCoroutine(ShowCR(showId, delay));
   }
 
   /// <summary>
@@ -42,10 +38,11 @@ public class QuestTipSnapshot : MonoBehaviour {
   private IEnumerator ShowCR(int myShow, float delay) {
     for (float t = 0f; t < delay; t += Time.deltaTime) {
       yield return null;
-      if (myShow != showId) yield break;
+      if (myShow != showId || !QuestManager.Instance.IsActive) yield break;
     }
 
     gameObject.SetActive(true);
+    QuestManager.Instance.OnPreviewPlayFinish();
 
     for (float t = 0f; t < showDuration; t += Time.deltaTime) {
       yield return null;
@@ -53,6 +50,5 @@ public class QuestTipSnapshot : MonoBehaviour {
     }
 
     Hide();
-    QuestManager.Instance.OnPreviewPlayFinish();
   }
 }

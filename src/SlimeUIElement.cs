@@ -1,12 +1,11 @@
 /// <summary>
-/// A slime in the gallery: the name it is saved under (SlimeStorage), its uuid and label.
+/// A slime in the gallery: the name it is saved under (SlimeStorage) and its uuid.
 /// Slimes that cannot be deleted are kept when a quest saves the same uuid again.
 /// </summary>
 public class SlimeUIElement
 {
   public string slimeName;
   public string uuid;
-  public string label;
   public int cost;
 
   private bool isDeleteable;
@@ -16,7 +15,6 @@ public class SlimeUIElement
   {
     slimeName = data.name;
     uuid = data.uuid;
-    label = data.label;
     cost = data.cost;
     isDeleteable = data.isDeleteable;
   }

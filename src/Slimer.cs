@@ -2,6 +2,7 @@ using Lean;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,6 +19,10 @@ public class Slimer : MonoBehaviour
 {
 
   public const string DEFAULT_SLIME_NAME = "Classic";
+
+  // The name of a greenscreen slime's texture (SlimeCreator.SetGreenscreen), saved as a PNG
+  // beside the slime.
+  public const string USER_TEXTURE_NAME = "__user";
 
   public enum SlimeViewMode
   {
@@ -45,7 +50,6 @@ public class Slimer : MonoBehaviour
   public const string LAST_SESSION_TIME_KEY = "lastSessionTime";
   public const string APP_VERSION_KEY = "appVersion";
   public const string ONBOARD_DONE_KEY = "slimeOnboardDone";
-  public const string LAST_SLIME_KEY = "lastSlimeName";
 
   // The screen the slime is drawn on, in pixels. The slime is a circle at its centre.
   public const float SCREEN_WIDTH = 1080f;
@@ -280,10 +284,6 @@ public class Slimer : MonoBehaviour
     childrenRoot = new GameObject("SlimeChildren");
     childrenRoot.transform.SetParent(transform, false);
 
-    if (Bowl == null)
-    {
-      Bowl = new GameObject("Bowl", typeof(MeshRenderer));
-    }
     Bowl.SetActive(false);
 
     audioSlimeMove = CreateAudioSource(audioSlimeMove, "AudioSlimeMove", "SlimeMove");
@@ -305,7 +305,7 @@ public class Slimer : MonoBehaviour
 
   public void Start()
   {
-    ShowMainMenu(PlayerPrefs.GetString(LAST_SLIME_KEY, DEFAULT_SLIME_NAME), AppState.Menu);
+    ShowMainMenu(DEFAULT_SLIME_NAME, AppState.Menu);
     StartCoroutine(InitAppCR());
   }
 
@@ -319,7 +319,11 @@ public class Slimer : MonoBehaviour
 
     if (SlimeCreator.Instance != null)
     {
-      SlimeCreator.Instance.OnInit();
+      // OnInit is a migration from an earlier version: it runs on an upgrade only.
+      if (IsVersionUpgradeRequired(Application.version))
+      {
+        SlimeCreator.Instance.OnInit();
+      }
       SlimeCreator.Instance.OnInitApp();
     }
     isAppInitialized = true;
@@ -453,8 +457,6 @@ public class Slimer : MonoBehaviour
     SetViewMode(SlimeViewMode.FullScreen);
     ChangeSlime(name);
     EnableSlimeGraphics();
-    PlayerPrefs.SetString(LAST_SLIME_KEY, slimeName);
-    PlayerPrefs.Save();
 
     MainMenu.SetActive(true);
     OnboardPanel.SetActive(PlayerPrefs.GetInt(ONBOARD_DONE_KEY, 0) == 0);
@@ -606,7 +608,8 @@ public class Slimer : MonoBehaviour
 
   /// <summary>
   /// Applies the slime stored under that name (a preset or a gallery slime): stock texture in
-  /// its colour, its physics and sounds, its decorations (none for a preset), slot 0.
+  /// its colour (or its saved photo), its physics and sounds, its decorations (none for a
+  /// preset), slot 0.
   /// </summary>
   public void ChangeSlime(string name)
   {
@@ -650,6 +653,15 @@ public class Slimer : MonoBehaviour
 
     rend.material.mainTexture = slimeTexture;
     ChangeSlimeColor(data.color);
+    string photoPath = PhotoPath(slimeUUID);
+    if (slimeUUID.Length > 0 && File.Exists(photoPath))
+    {
+      Texture2D photo = new Texture2D(2, 2);
+      photo.LoadImage(File.ReadAllBytes(photoPath));
+      photo.name = USER_TEXTURE_NAME;
+      photo.wrapMode = TextureWrapMode.Clamp;
+      rend.material.mainTexture = photo;
+    }
 
     // A gallery slime's decorations, with their saved colours.
     if (data.decoNames != null && data.decoNames.Count > 0)
@@ -1014,7 +1026,7 @@ public class Slimer : MonoBehaviour
   /// <summary>
   /// Stores the current slime (base, colour, decorations with their colours, label, physics) in
   /// the gallery under prefix + uuid; a new uuid only when asked (a quest sets slimeUUID first).
-  /// Without save it joins the gallery for this run only.
+  /// Without save it joins the gallery for this run only; with it, a greenscreen photo is saved too.
   /// </summary>
   public void InitSlimeAndSave(bool newUuid, bool save, bool isDeleteable = true, string prefix = "")
   {
@@ -1057,7 +1069,20 @@ public class Slimer : MonoBehaviour
     if (save)
     {
       SlimeStorage.SaveSlime(data);
+      Texture2D photo = rend.material.mainTexture as Texture2D;
+      if (photo != null && photo.name == USER_TEXTURE_NAME)
+      {
+        File.WriteAllBytes(PhotoPath(slimeUUID), photo.EncodeToPNG());
+      }
     }
+  }
+
+  /// <summary>
+  /// Where a greenscreen slime's photo is kept: a PNG named by the slime's uuid.
+  /// </summary>
+  private static string PhotoPath(string uuid)
+  {
+    return Path.Combine(Application.persistentDataPath, uuid + ".png");
   }
 
   public bool SlimeUuidExists(string uuid)

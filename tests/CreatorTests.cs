@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The slime creator as a player runs it (issue 6, jobs 1-6).</summary>
+/// <summary>The slime creator as a player runs it: a slime made and saved, cancel, locks and NEW badges, purchases, the greenscreen photo.</summary>
 public class CreatorTests : SceneTest
 {
     void BackdateFirstRun(double minutes)
@@ -95,6 +93,9 @@ public class CreatorTests : SceneTest
         Do("tap CreateProtoButton-Galaxy", "wait 0.1");
         Assert.False(Active("CreateProtoPanel"));
         Assert.False(GameUtils.FindDeepChild(galaxy, "NewBadge").activeSelf);
+        Restart();
+        Do("wait 1", "tap Create", "wait 1");
+        Assert.False(GameUtils.FindDeepChild(Find("CreateProtoButton-Galaxy"), "NewBadge").activeSelf);
         Assert.Empty(errors);
     }
 
@@ -135,9 +136,7 @@ public class CreatorTests : SceneTest
         GameObject cloud = Find("CreateProtoButton-Cloud");
         Assert.False(GameUtils.FindDeepChild(cloud, "LockPurchase").activeSelf);
 
-        Engine.Reset(typeof(AudioManager).Assembly, typeof(Scene).Assembly);
-        Application.persistentDataPath = dataPath;
-        StartGame("\"EconomicsActive\": true");
+        Restart("\"EconomicsActive\": true");
         Do("wait 1", "tap Create", "wait 1");
         Assert.False(GameUtils.FindDeepChild(Find("CreateProtoButton-Cloud"), "LockPurchase").activeSelf);
         Do("tap CreateProtoButton-Cloud");
@@ -146,10 +145,12 @@ public class CreatorTests : SceneTest
     }
 
     [Fact]
-    public void GreenscreenBlendsThePickedImageAndNoChoiceCancels()
+    public void GreenscreenBlendsThePickedImageKeepsItAndNoChoiceCancels()
     {
+        Texture2D red = new Texture2D(6, 4);
+        red.SetPixels(Enumerable.Repeat(Color.red, 24).ToArray());
         FileDialog.path = Path.Combine(dataPath, "red.png");
-        File.WriteAllBytes(FileDialog.path, RedPng(6, 4));
+        File.WriteAllBytes(FileDialog.path, red.EncodeToPNG());
         StartGame();
         Do("wait 1", "tap Create", "wait 1", "tap CreateProtoButton-__greenscreen", "touch 13");
         Assert.True(Active("GreenScreenOnboardPanel"));
@@ -162,7 +163,16 @@ public class CreatorTests : SceneTest
         Do("tap CreateDecoButton-Beads", "tap CreateChildColorDone", "touch 6");
         Assert.NotEmpty(Slimer.Instance.decoData[0].children);
         Assert.Same(tex, Find("Slime").GetComponent<MeshRenderer>().material.mainTexture);
-        Do("tap CreateCancel", "tap CreateCancelConfirm", "wait 1");
+        Do("tap CreateDecoButton-None", "wait 1", "tap CreateLabelSkipButton", "tap Done", "wait 1");
+        Assert.Equal("__user", Find("Slime").GetComponent<MeshRenderer>().material.mainTexture.name);
+        SlimeData saved = Assert.Single(SlimeStorage.LoadGallery());
+        Restart();
+        Slimer.Instance.OnChangeSlime(saved.name);
+        Do("wait 1");
+        Texture2D photo = (Texture2D)Find("Slime").GetComponent<MeshRenderer>().material.mainTexture;
+        Assert.Equal("__user", photo.name);
+        Assert.Equal(blended.r, photo.GetPixels()[100].r, 2);
+        Assert.Equal(blended.g, photo.GetPixels()[100].g, 2);
 
         FileDialog.path = "";
         Do("tap Create", "wait 1", "tap CreateProtoButton-__greenscreen", "touch 13", "wait 1");
@@ -176,7 +186,6 @@ public class CreatorTests : SceneTest
     {
         StartGame();
         Do("wait 1", "tap Create", "wait 1");
-        Canvas.ForceUpdateCanvases(); // Unity lays out the canvas each frame
         SlimeCreator.Instance.ScrollToElement(CreateData.Instance.allProtos["Crunchy"]);
         Do("wait 1");
         RectTransform button = (RectTransform)Find("CreateProtoButton-Crunchy").transform;
@@ -186,32 +195,4 @@ public class CreatorTests : SceneTest
         Assert.Equal(((RectTransform)content.parent).rect.width / 2, centre, 1);
         Assert.True(GameUtils.FindDeepChild(button.gameObject, "PurchaseDoneFX").activeSelf);
     }
-
-    /// <summary>A w×h plain red PNG (8-bit RGB, uncompressed rows through zlib).</summary>
-    static byte[] RedPng(int w, int h)
-    {
-        MemoryStream rows = new MemoryStream();
-        using (ZLibStream z = new ZLibStream(rows, CompressionLevel.Fastest, true))
-            for (int y = 0; y < h; y++) { z.WriteByte(0); for (int x = 0; x < w; x++) z.Write(new byte[] { 255, 0, 0 }); }
-        MemoryStream png = new MemoryStream();
-        png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-        Chunk(png, "IHDR", Be(w).Concat(Be(h)).Concat(new byte[] { 8, 2, 0, 0, 0 }).ToArray());
-        Chunk(png, "IDAT", rows.ToArray());
-        Chunk(png, "IEND", new byte[0]);
-        return png.ToArray();
-    }
-
-    static void Chunk(Stream s, string type, byte[] data)
-    {
-        byte[] body = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-        uint crc = ~0u;
-        foreach (byte b in body)
-        {
-            crc ^= b;
-            for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (0u - (crc & 1)));
-        }
-        s.Write(Be(data.Length)); s.Write(body); s.Write(Be((int)~crc));
-    }
-
-    static byte[] Be(int v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
 }

@@ -4,7 +4,7 @@ using Xunit;
 
 public class IAPTests : SceneTest
 {
-    // Issue 3 (IAPTestPanel) and issue 7 job 6: unpaid purchases change nothing; paid ones show "NoAds"
+    // The IAP test panel's purchases through the store: unpaid ones change nothing; paid ones show "NoAds"
     // with the button off and 60 coins, stop every ad and refill energy every second; ClearAll clears both.
     [Fact]
     public void TestPanelBuysThroughTheStore()

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Advertisements;
+using UnityEngine.UI;
 using Xunit;
 
 public class QuestTests : SceneTest
@@ -33,6 +34,7 @@ public class QuestTests : SceneTest
         Do("tap PlayButton", "wait 1");
         Assert.Equal(90, Economics.Instance.Energy);
         Assert.Contains("QuestTipSnapshot", Screen());
+        Assert.Equal("Glow", GameUtils.DeepChild<Text>(Find("TipSnapshotSlime"), "CanisterLabel").text);
         Do("wait 2");
         Proto("Glow");
         Color("None");
@@ -93,14 +95,24 @@ public class QuestTests : SceneTest
         Assert.Empty(errors);
     }
 
-    [Fact] // job 3: no base options, then a "None" decoration
-    public void NoneDecorationGoesStraightToTheSummary()
+    [Fact] // job 3: a decoration with no colours to pick (Foam), right and wrong
+    public void FoamIsStirredInWithoutAColourPick()
     {
-        Begin(13);
-        Do("tap Quest", "tap SkipSplash", "wait 1", "tap PlayButton", "wait 7", "tap QuestDecoButton-None");
+        Begin(33);
+        Do("tap Quest", "tap SkipSplash", "wait 1", "tap PlayButton", "wait 7", "tap QuestDecoButton-Foam", "touch 8", "wait 1");
         string s = Screen();
         Assert.Contains("DecoResult \"right\"", s);
-        Assert.Contains("Continue [button]", s);
+        Assert.Contains("DecoColorResult \"na\"", s);
+        Do("tap Continue", "tap SkipSplash", "wait 1");
+        Assert.Contains("LevelPreviewNumber \"Level 35\"", Screen());
+        Do("tap PlayButton", "wait 3");
+        Proto("Cloud");
+        Color("Yellow");
+        Do("tap QuestDecoButton-Foam", "touch 8", "wait 1", "tap QuestDecoButton-Foam", "touch 8", "wait 1");
+        s = Screen();
+        Assert.Contains("DecoResult \"wrong\"", s);
+        Assert.Contains("Deco2Result \"wrong\"", s);
+        Assert.Contains("Retry [button]", s);
         Assert.Empty(errors);
     }
 
@@ -153,8 +165,10 @@ public class QuestTests : SceneTest
         StartGame();
         Do("tap Create", "wait 2", "tap CreateProtoButton-Glow", "tap GotoQuest", "tap SkipSplash", "wait 1", "tap PlayButton", "wait 3");
         GameObject overlay = Find("QuestOnboardPanelOverlay");
-        Assert.Equal("QuestProtoButton-Jelly(Clone)", GameUtils.DeepChild(overlay, "Clones").transform.GetChild(0).name);
-        Assert.Equal(Find("QuestProtoButton-Jelly").transform.position, GameUtils.DeepChild(overlay, "ArrowAnchor").transform.position);
+        GameObject clone = GameUtils.DeepChild(overlay, "Clones").transform.GetChild(0).gameObject;
+        Assert.Equal("QuestProtoButton-Jelly(Clone)", clone.name);
+        Assert.True(GameUtils.DeepChild(clone, "TutorialBG").activeSelf);
+        Assert.Equal(Find("QuestProtoButton-Jelly").transform.position, GameUtils.DeepChild(overlay, "Arrow").transform.position);
         Proto("Jelly");
         Assert.False(overlay.activeSelf);
         Do("tap TipButton", "tap TipHide", "wait 1");
@@ -173,7 +187,7 @@ public class QuestTests : SceneTest
     public void CancelReturnsToTheMenuAndANotificationEndsTheCreator()
     {
         Begin(1);
-        Do("tap Quest", "tap SkipSplash", "wait 1", "tap PlayButton", "wait 3", "tap QuestCancel", "tap QuestCancelConfirm", "wait 1");
+        Do("tap Quest", "tap SkipSplash", "wait 1", "tap PlayButton", "tap QuestCancel", "tap QuestCancelConfirm", "wait 2");
         Assert.False(Quest.IsActive);
         Assert.Contains("MainMenu", Screen());
         Do("tap Create", "wait 2");
@@ -200,6 +214,9 @@ public class QuestTests : SceneTest
         Assert.Equal("quest-game", Music);
         Do("tap QuestDecoButton-None");
         Assert.Equal("", Music);
+        string s = Screen();
+        Assert.Contains("DecoResult \"right\"", s);
+        Assert.Contains("Continue [button]", s);
         Do("tap Continue", "tap PlayButton", "wait 3", "tap MusicOnButton", "tap QuestCancel", "tap QuestCancelConfirm", "wait 1", "tap Quest", "wait 1");
         Assert.Equal(0, PlayerPrefs.GetInt(QuestManager.QUEST_MUSIC_KEY));
         Assert.Equal("", Music);

@@ -22,4 +22,17 @@ public class StartTests : SceneTest
         Assert.DoesNotContain("QuestPanel", screen);
         Assert.DoesNotContain("CreatePanel", screen);
     }
+
+    [Fact]
+    public void QuitSavesWhatWasPlayed()
+    {
+        StartGame();
+        Do("touch 5", "tap Quest", "tap SkipSplash", "wait 1", "tap PlayButton", "wait 3", "tap MusicOnButton");
+        int credits = Economics.Instance.Credits;
+        Assert.True(credits > 0);
+        Restart();
+        Assert.Equal(credits, Economics.Instance.Credits);
+        Assert.Equal(0, PlayerPrefs.GetInt(QuestManager.QUEST_MUSIC_KEY, 1));
+        Assert.True(PlayerPrefs.HasKey(Slimer.LAST_SESSION_TIME_KEY));
+    }
 }

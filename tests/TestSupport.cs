@@ -18,9 +18,15 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
-        Engine.Reset(typeof(AudioManager).Assembly, typeof(Scene).Assembly);
         dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataPath);
+        Reload();
+    }
+
+    /// <summary>A new play, as Unity's domain reload makes it: the engine and the game's static fields reset, on the same save.</summary>
+    protected void Reload()
+    {
+        Engine.Reset(typeof(AudioManager).Assembly, typeof(Scene).Assembly);
         Application.persistentDataPath = dataPath;
         Application.logMessageReceived += (msg, stack, type) =>
         {
@@ -57,6 +63,14 @@ public abstract class SceneTest : GameTest
             File.WriteAllText(RemoteSettings.file, "{" + remoteSettings + "}");
         }
         Commands.Start();
+    }
+
+    /// <summary>Quits as the host does (Commands.Quit), then starts the game again on the same save.</summary>
+    protected void Restart(string remoteSettings = null)
+    {
+        Commands.Quit();
+        Reload();
+        StartGame(remoteSettings);
     }
 
     /// <summary>Runs each command line; returns what they printed.</summary>

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine.Advertisements
 {
-    // The order matters: default(ShowResult) is Failed (GAPS 0.6).
+    // The order matters: default(ShowResult), a result never set, is Failed.
     public enum ShowResult
     {
         Failed,

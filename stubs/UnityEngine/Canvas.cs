@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Canvas: no drawing; ForceUpdateCanvases lays out the horizontal layout groups.
+// Stand-in for Unity's UnityEngine.Canvas: no drawing; ForceUpdateCanvases lays out the horizontal layout groups, and the
+// engine calls it at the end of each frame, as Unity lays out the canvas before drawing it.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;

@@ -89,6 +89,7 @@ namespace UnityEngine
                 if (c.started && IsRunning(c)) Call(c, "LateUpdate", null, false);
             foreach (Object o in pendingDestroy.ToArray()) DestroyNow(o);
             pendingDestroy.Clear();
+            Canvas.ForceUpdateCanvases();
             Time.frames++;
             Time.gameTime += Time.deltaTime;
             Time.realTime += Time.unscaledDeltaTime;

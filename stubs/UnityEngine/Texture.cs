@@ -1,6 +1,8 @@
-// Stand-in for Unity's UnityEngine.Texture, Texture2D, TextureWrapMode and TextureFormat: pixels kept in memory (rows bottom-up, as Unity), PNG/JPEG decoded by StbImageSharp.
+// Stand-in for Unity's UnityEngine.Texture, Texture2D, TextureWrapMode and TextureFormat: pixels kept in memory (rows bottom-up, as Unity), PNG/JPEG decoded by StbImageSharp, PNG encoded by StbImageWriteSharp.
 using System;
+using System.IO;
 using StbImageSharp;
+using StbImageWriteSharp;
 
 namespace UnityEngine
 {
@@ -128,7 +130,7 @@ namespace UnityEngine
             ImageResult image;
             try
             {
-                image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+                image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
             }
             catch (Exception)
             {
@@ -153,6 +155,30 @@ namespace UnityEngine
             m_Format = TextureFormat.RGBA32;
             pixels = decoded;
             return true;
+        }
+
+        /// <summary>The pixels as an RGBA PNG (its rows top-down).</summary>
+        public byte[] EncodeToPNG()
+        {
+            byte[] data = new byte[m_Width * m_Height * 4];
+            for (int row = 0; row < m_Height; row++)
+                for (int x = 0; x < m_Width; x++)
+                {
+                    Color c = pixels[(m_Height - 1 - row) * m_Width + x];
+                    int i = (row * m_Width + x) * 4;
+                    data[i] = ToByte(c.r);
+                    data[i + 1] = ToByte(c.g);
+                    data[i + 2] = ToByte(c.b);
+                    data[i + 3] = ToByte(c.a);
+                }
+            MemoryStream png = new MemoryStream();
+            new ImageWriter().WritePng(data, m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
+            return png.ToArray();
+        }
+
+        static byte ToByte(float v)
+        {
+            return (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
         }
 
         internal override Object Clone()
