@@ -5,8 +5,9 @@ using System.Collections.Generic;
 /// One quest level as listed in QuestData.json: the answers, and the options offered for each
 /// step. An empty options list skips that step. "None" as an answer means no colour or no
 /// decoration; a decoration colour answer defaults to "Default", the decoration's own colours
-/// (as the data gives for a decoration with no colour to choose). QuestManager also uses this class for the player's picks and for the scored
-/// results ("right", "wrong" or "na" in each answer, the level's outcome in levelName).
+/// (as the data gives for a decoration with no colour to choose). QuestManager also uses this
+/// class for the player's picks and for the scored results ("right", "wrong" or "na" in each
+/// answer, the level's outcome in levelName).
 /// </summary>
 [Serializable]
 public class ChallengeData {

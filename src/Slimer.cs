@@ -654,7 +654,7 @@ public class Slimer : MonoBehaviour
     rend.material.mainTexture = slimeTexture;
     ChangeSlimeColor(data.color);
     string photoPath = PhotoPath(slimeUUID);
-    if (slimeUUID.Length > 0 && File.Exists(photoPath))
+    if (File.Exists(photoPath))
     {
       Texture2D photo = new Texture2D(2, 2);
       photo.LoadImage(File.ReadAllBytes(photoPath));
