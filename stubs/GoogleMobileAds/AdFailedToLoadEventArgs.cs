@@ -7,10 +7,6 @@ namespace GoogleMobileAds.Api
     {
         public string Message { get; set; }
 
-        public AdFailedToLoadEventArgs()
-        {
-        }
-
         public AdFailedToLoadEventArgs(string message)
         {
             Message = message;

@@ -33,8 +33,6 @@ namespace UnityEngine.Advertisements
 
         static bool showing = false;
 
-        public static bool isShowing { get { return showing; } }
-
         public static bool IsReady(string placementId)
         {
             return testReady && !showing;

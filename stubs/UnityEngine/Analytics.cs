@@ -7,14 +7,7 @@ namespace UnityEngine.Analytics
 {
     public enum AnalyticsResult
     {
-        Ok = 0,
-        NotInitialized = 1,
-        AnalyticsDisabled = 2,
-        TooManyItems = 3,
-        SizeLimitReached = 4,
-        TooManyRequests = 5,
-        InvalidData = 6,
-        UnsupportedPlatform = 7
+        Ok = 0
     }
 
     public static class Analytics
@@ -38,11 +31,6 @@ namespace UnityEngine.Analytics
             sb.Append('}');
             Debug.Log(sb.ToString());
             return AnalyticsResult.Ok;
-        }
-
-        public static AnalyticsResult CustomEvent(string customEventName)
-        {
-            return CustomEvent(customEventName, null);
         }
     }
 }

@@ -14,9 +14,6 @@ namespace UnityEngine
         }
 
         public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
-        public int samples { get { return m_Samples; } }
-        public int channels { get { return m_Channels; } }
-        public int frequency { get { return m_Frequency; } }
 
         /// <summary>Unity's factory: a silent clip of lengthSamples samples at frequency Hz.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)

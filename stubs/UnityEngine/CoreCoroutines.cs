@@ -42,7 +42,6 @@ namespace UnityEngine
         public static float deltaTime { get { return FrameSeconds * timeScale; } }
         public static float unscaledDeltaTime { get { return FrameSeconds; } }
         public static float time { get { return gameTime; } }
-        public static float unscaledTime { get { return realTime; } }
         public static float realtimeSinceStartup { get { return realTime; } }
         public static int frameCount { get { return frames; } }
     }

@@ -31,12 +31,6 @@ namespace UnityEngine.Events
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = true });
         }
 
-        public int GetPersistentEventCount() { return persistentCalls.Count; }
-
-        public string GetPersistentMethodName(int index) { return persistentCalls[index].methodName; }
-
-        public Object GetPersistentTarget(int index) { return persistentCalls[index].target; }
-
         /// <summary>A copy with the persistent calls only (runtime listeners are not copied, as in Unity).</summary>
         internal UnityEventBase CopyPersistent(Func<object, object> map)
         {
@@ -87,7 +81,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
@@ -100,10 +93,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke(T0 arg0)
         {

@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-        public static implicit operator bool(Object o) { return !IsNull(o); }
-
         public override bool Equals(object other)
         {
             Object o = other as Object;
@@ -72,30 +70,9 @@ namespace UnityEngine
             return (T)Engine.Instantiate(original, parent);
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Engine.Instantiate(original, parent);
-        }
-
         public static void Destroy(Object obj)
         {
             Engine.Destroy(obj, false);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.Destroy(obj, true);
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (GameObject go in Engine.AllGameObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                T c = go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return null;
         }
     }
 }

@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
-        public Quaternion rotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 
         public Vector3 position
         {
@@ -39,11 +38,6 @@ namespace UnityEngine
         {
             get { return parentT; }
             set { SetParent(value); }
-        }
-
-        public Transform root
-        {
-            get { return ReferenceEquals(parentT, null) ? this : parentT.root; }
         }
 
         public int childCount { get { return children.Count; } }
@@ -78,18 +72,6 @@ namespace UnityEngine
             Engine.ActiveChanged(gameObject, was);
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; !ReferenceEquals(t, null); t = t.parentT)
-                if (ReferenceEquals(t, p)) return true;
-            return false;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return ReferenceEquals(parentT, null) ? 0 : parentT.children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (ReferenceEquals(parentT, null)) return;
@@ -98,7 +80,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         public IEnumerator GetEnumerator()
         {

@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public enum GraphicsTier
     {
-        Tier1 = 0,
-        Tier2 = 1,
-        Tier3 = 2
+        Tier1 = 0
     }
 
     public static class Graphics

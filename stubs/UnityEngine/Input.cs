@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        Escape = 27,
         E = 101,
         LeftShift = 304,
         LeftControl = 306

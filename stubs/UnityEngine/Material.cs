@@ -20,12 +20,6 @@ namespace UnityEngine
             colors["_Color"] = Color.white;
         }
 
-        public Material(Material source)
-        {
-            CopyFrom(source);
-            name = source.name;
-        }
-
         public Color color
         {
             get { return GetColor("_Color"); }
@@ -48,11 +42,6 @@ namespace UnityEngine
         {
             get { return GetTextureOffset("_MainTex"); }
             set { SetTextureOffset("_MainTex", value); }
-        }
-
-        public bool HasProperty(string name)
-        {
-            return name == "_Color" || name == "_MainTex" || colors.ContainsKey(name) || floats.ContainsKey(name) || textures.ContainsKey(name);
         }
 
         public float GetFloat(string name)

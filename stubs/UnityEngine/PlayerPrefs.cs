@@ -66,12 +66,6 @@ namespace UnityEngine
             return Data.ints.TryGetValue(key, out value) ? value : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            float value;
-            return Data.floats.TryGetValue(key, out value) ? value : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             string value;
@@ -82,12 +76,6 @@ namespace UnityEngine
         {
             DeleteKey(key);
             Data.ints[key] = value;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            DeleteKey(key);
-            Data.floats[key] = value;
         }
 
         public static void SetString(string key, string value)
@@ -108,11 +96,6 @@ namespace UnityEngine
             d.ints.Remove(key);
             d.floats.Remove(key);
             d.strings.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            store = new Store();
         }
 
         public static void Save()

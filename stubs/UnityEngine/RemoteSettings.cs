@@ -91,13 +91,5 @@ namespace UnityEngine
             }
             return defaultValue;
         }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            JsonElement e;
-            if (values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String)
-                return e.GetString();
-            return defaultValue;
-        }
     }
 }

@@ -9,11 +9,6 @@ namespace UnityEngine
     {
         string m_Text;
 
-        public TextAsset()
-            : this("")
-        {
-        }
-
         public TextAsset(string text)
         {
             m_Text = text ?? "";

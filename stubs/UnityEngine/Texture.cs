@@ -7,17 +7,12 @@ namespace UnityEngine
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
+        Clamp = 1
     }
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public class Texture : Object
@@ -65,8 +60,6 @@ namespace UnityEngine
             return t;
         }
 
-        public TextureFormat format { get { return m_Format; } }
-
         /// <summary>All pixels, row by row from the bottom row up (a copy).</summary>
         public Color[] GetPixels()
         {
@@ -82,42 +75,9 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (m_Width == 0 || m_Height == 0)
-                return Color.clear;
-            x = Wrap(x, m_Width);
-            y = Wrap(y, m_Height);
-            return pixels[y * m_Width + x];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
-                return;
-            pixels[y * m_Width + x] = color;
-        }
-
-        int Wrap(int v, int size)
-        {
-            if (wrapMode == TextureWrapMode.Clamp)
-                return Mathf.Clamp(v, 0, size - 1);
-            int m = v % size;
-            return m < 0 ? m + size : m;
-        }
-
         /// <summary>Uploads to the GPU in Unity; nothing to do here.</summary>
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
-        }
-
-        /// <summary>Unity's Resize: new size and format, pixel contents undefined (cleared here).</summary>
-        public bool Resize(int width, int height)
-        {
-            m_Width = width;
-            m_Height = height;
-            pixels = new Color[width * height];
-            return true;
         }
 
         /// <summary>Replaces size and pixels with a decoded PNG or JPEG; false (texture unchanged) if it cannot be decoded.</summary>

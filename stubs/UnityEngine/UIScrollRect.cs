@@ -30,11 +30,6 @@ namespace UnityEngine.UI
             set { m_Velocity = value; }
         }
 
-        public void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
-        }
-
         public Vector2 normalizedPosition
         {
             get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }

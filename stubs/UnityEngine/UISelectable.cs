@@ -119,12 +119,6 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
         void Set(float input)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);

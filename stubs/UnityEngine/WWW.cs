@@ -37,12 +37,10 @@ namespace UnityEngine
 
         public string url { get { return m_Url; } }
         public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
 
         /// <summary>Null on success, else the reason.</summary>
         public string error { get { return m_Error; } }
 
-        public byte[] bytes { get { return m_Bytes; } }
         public int bytesDownloaded { get { return m_Bytes.Length; } }
 
         /// <summary>A new texture decoded from the bytes (PNG/JPEG); null if the download failed or the bytes are not an image.</summary>
