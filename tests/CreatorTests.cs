@@ -148,7 +148,7 @@ public class CreatorTests : SceneTest
     public void GreenscreenBlendsThePickedImageKeepsItAndNoChoiceCancels()
     {
         Texture2D red = new Texture2D(6, 4);
-        red.SetPixels(Enumerable.Repeat(Color.red, 24).ToArray());
+        red.SetPixels(Enumerable.Repeat(new Color(1, 0, 0, 1), 24).ToArray());
         FileDialog.path = Path.Combine(dataPath, "red.png");
         File.WriteAllBytes(FileDialog.path, red.EncodeToPNG());
         StartGame();

@@ -26,7 +26,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] string m_Text = "";
         [SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] int m_FontSize = 14;
 
         public virtual string text
         {
@@ -38,12 +37,6 @@ namespace UnityEngine.UI
         {
             get { return m_Alignment; }
             set { m_Alignment = value; }
-        }
-
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
         }
     }
 

@@ -1,11 +1,10 @@
-// Stand-in for Unity's UnityEngine.UI.ScrollRect: content, viewport, velocity, and the normalized position (from the content's and
-// viewport's rects as Unity does when the content is larger than the view; otherwise the value last set); no dragging or inertia.
+// Stand-in for Unity's UnityEngine.UI.ScrollRect: content, velocity, and the normalized position (from the content's rect and the
+// ScrollRect's own, its view, as Unity does when the content is larger than the view; otherwise the value last set); no dragging or inertia.
 namespace UnityEngine.UI
 {
     public class ScrollRect : MonoBehaviour
     {
         [SerializeField] RectTransform m_Content;
-        [SerializeField] RectTransform m_Viewport;
 
         Vector2 m_Velocity;
         // Used along an axis where the content does not overflow the view (or there is no content): the value last set.
@@ -15,13 +14,6 @@ namespace UnityEngine.UI
         {
             get { return m_Content; }
             set { m_Content = value; }
-        }
-
-        /// <summary>The visible area; the ScrollRect's own RectTransform when not set.</summary>
-        public RectTransform viewport
-        {
-            get { return m_Viewport; }
-            set { m_Viewport = value; }
         }
 
         public Vector2 velocity
@@ -54,7 +46,7 @@ namespace UnityEngine.UI
 
         RectTransform ViewRect
         {
-            get { return m_Viewport != null ? m_Viewport : transform as RectTransform; }
+            get { return transform as RectTransform; }
         }
 
         // Bounds as min corner and size along one axis, in world space (no rotation or scale here).
