@@ -22,7 +22,7 @@ public class Slimer : MonoBehaviour
 
   // The name of a greenscreen slime's texture (SlimeCreator.SetGreenscreen), saved as a PNG
   // beside the slime.
-  public const string USER_TEXTURE_NAME = "__user";
+  const string USER_TEXTURE_NAME = "__user";
 
   public enum SlimeViewMode
   {
