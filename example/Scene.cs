@@ -241,8 +241,7 @@ public static class Scene
 		protoScroll.GetComponent<ScrollRect>().content = (RectTransform)protoButtons.transform;
 		GameObject proto = ElementTemplate("CreateProtoButtonBase", protoButtons, creator, "OnCreateProto");
 		((RectTransform)proto.transform).pivot = new Vector2(0, 0.5f); // left-pivoted: ScrollToElement reads x as the left edge
-		proto.AddComponent<CanvasGroup>();
-		ElementBadges(proto, true);
+		ElementBadges(proto);
 
 		GameObject colorPanel = Make("CreateColorPanel", panel);
 		Txt("CreateColorText", colorPanel, "Choose Color");
@@ -253,7 +252,7 @@ public static class Scene
 		Txt("CreateChildrenText", childrenPanel, "Choose Decoration");
 		GameObject decoButtons = Make("CreateDecoButtons", childrenPanel, typeof(HorizontalLayoutGroup));
 		GameObject deco = ElementTemplate("CreateDecoButtonBase", decoButtons, creator, "OnCreateChildren");
-		ElementBadges(deco, false);
+		ElementBadges(deco);
 
 		GameObject childColorPanel = ChildColorPanel("CreateChildrenColorPanel", panel,
 			p => Make("CreateDecoColorButtons", Make("ChildColorScollRect", p), typeof(HorizontalLayoutGroup)), "CreateDecoColorButtonBase", creator);
@@ -521,12 +520,12 @@ public static class Scene
 		Txt("CanisterLabel", go);
 	}
 
-	/// <summary>The badges the creator shows on base and decoration buttons.</summary>
-	static void ElementBadges(GameObject button, bool proto)
+	/// <summary>The badges the creator shows on base and decoration buttons, and the CanvasGroup that dims a time-locked one.</summary>
+	static void ElementBadges(GameObject button)
 	{
+		button.AddComponent<CanvasGroup>();
 		Txt("NewBadge", button, "NEW").SetActive(false);
-		if (proto)
-			Make("UnavailableBadge", button, typeof(Image)).SetActive(false);
+		Make("UnavailableBadge", button, typeof(Image)).SetActive(false);
 		Make("LockedByQuest", button, typeof(Image)).SetActive(false);
 		GameObject lockPurchase = Make("LockPurchase", button, typeof(Image));
 		Txt("Value", lockPurchase);

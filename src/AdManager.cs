@@ -98,15 +98,15 @@ public class AdManager : MonoBehaviour
 
         // Backdating by the normal gap means the first interstitial becomes allowed
         // AD_INITIAL_DELAY_MINUTES after start. Example: 1/3 - 1.3 = -0.97 min, so IsAdAllowed
-        // passes after about 20 seconds, or at once when the initial delay is 0.
+        // passes after about 20 seconds, or at once when the initial delay is 0. InitAds sets both
+        // delays first.
+        InitAds();
         lastAdTime = DateTime.UtcNow.AddMinutes(AD_INITIAL_DELAY_MINUTES - AD_DELAY_MINUTES);
 
         if (Application.isEditor)
         {
             lastAdTime = lastAdTime.AddMinutes(-5);
         }
-
-        InitAds();
     }
 
     void OnApplicationPause(bool pauseStatus)
@@ -449,11 +449,12 @@ public class AdManager : MonoBehaviour
 
         Slimer.Instance.DisableSlimeGraphics();
 
+        // The music track is read before the ad, so that it can be restored when the ad finishes.
+        // FadeTo below then silences playback while the ad runs.
+        string musicTrackId = MusicManager.Instance.TrackId;
         net.Show(type, res =>
         {
-            // The music track is read when the ad finishes, inside the callback. FadeTo below then
-            // silences playback while the ad runs.
-            HandleAdResult(flow, res, net, actionOk, actionError, actionSkip, MusicManager.Instance.TrackId);
+            HandleAdResult(flow, res, net, actionOk, actionError, actionSkip, musicTrackId);
         });
 
         Debug.Log("Showing ad: " + type + ", using network: " + net.GetName());

@@ -82,7 +82,8 @@ public class MusicManager : MonoBehaviour
         }
         
         current = newCurrent;
-        if (current != null)
+        // A track that is still playing (faded out or mid-fade) goes on from where it is.
+        if (current != null && !current.audioSource.isPlaying)
         {
             current.audioSource.Play ();
         }

@@ -919,7 +919,7 @@ public class QuestManager : MonoBehaviour
 				break;
 			yield return null;
 		}
-		ShowDecoSelection ();
+		if (IsActive) ShowDecoSelection ();
 	}
 
 	private IEnumerator CreateColorWithAnimation(Color newColor , float duration) {
@@ -1045,6 +1045,7 @@ public class QuestManager : MonoBehaviour
 
 			}
 			rend.materials = materials;
+			Destroy (colormat);
 			while (IsActive && !StirSlider.Finish ()) {
 				yield return null;
 			}

@@ -82,8 +82,8 @@ public class SlimeCreator : MonoBehaviour
     // Initialize unavailable create elements
     GameObject mainProtoParent = GameUtils.FindDeepChild(
       GameUtils.FindDeepChild(MainPanel, "ProtosScrollRect"), "ProtoButtons");
-    // Only proto buttons get time-lock entries here.
     InitCreateElementDatas(mainProtoParent.transform, "proto");
+    InitCreateElementDatas(GameUtils.FindDeepChild(MainPanel, "CreateDecoButtons").transform, "child");
   }
 
   public void Awake()
@@ -816,6 +816,7 @@ public class SlimeCreator : MonoBehaviour
         materials[i] = rend.materials[i];
       }
       rend.materials = materials;
+      Destroy(colormat);
 
       while (IsActive && !StirSlider.Finish())
       {
@@ -1500,10 +1501,10 @@ public class SlimeCreator : MonoBehaviour
   private void InitCreateElementDatas(Transform elementParent, string typeName)
   {
     int idx = 0;
-    // In long-lock mode only the last eight children are time-locked. With 20 buttons, indexes
-    // 0–11 are open, 12 opens after 60 minutes, 13 after one day (1440 minutes), and 19 after
-    // seven days. With fewer than eight children this count is negative, and every child falls in
-    // the last branch.
+    // In long-lock mode only the last eight bases are time-locked; decorations keep their
+    // configured lockMinutes. With 20 buttons, indexes 0–11 are open, 12 opens after 60 minutes,
+    // 13 after one day (1440 minutes), and 19 after seven days. With fewer than eight children
+    // this count is negative, and every child falls in the last branch.
     int firstLongLockCount = elementParent.childCount - 8;
     foreach (Transform elemObj in elementParent)
     {
@@ -1520,7 +1521,7 @@ public class SlimeCreator : MonoBehaviour
         ce.isLongLock = false; // Reset between runs
         // Outside long-lock mode lockMinutes keeps its configured value. Only positive values get
         // an UnavailableElementData entry.
-        if (slimer.IsLongLock)
+        if (slimer.IsLongLock && typeName == "proto")
         {
           if (idx < firstLongLockCount)
           {

@@ -74,7 +74,8 @@ public class AdTests : SceneTest
     }
 
     // Counter seeds for the first ad (2 creates, 3 changes, 2 fun actions) after a 4-hour break; AdMob
-    // stays unused in the EU (the answer stored) and the fallback takes Unity Ads; Cancel gives a create back.
+    // stays unused in the EU (the answer stored) and the fallback takes Unity Ads, and the music playing
+    // before the ad comes back after it; Cancel gives a create back.
     [Fact]
     public void FourHourBreakResetsCountersAndCancelGivesACreateBack()
     {
@@ -86,10 +87,13 @@ public class AdTests : SceneTest
         Do("wait 1");
         Assert.Equal(new[] { 1, 2, 1, 1 }, new[] { Counter(), PlayerPrefs.GetInt("AdChangeCounter"),
             PlayerPrefs.GetInt("AdFunCounter"), PlayerPrefs.GetInt("AdIsEU") });
+        MusicManager.Instance.FadeTo("quest-game");
         AdManager.Instance.ShowIfAvailable(AdFlow.GetEnergyBackup, () => { });
         Assert.Equal(1, Shown("Unity"));
+        Do("wait 1");
+        Assert.Equal("quest-game", MusicManager.Instance.TrackId);
 
-        Do("wait 1", "tap Create", "wait 1", "tap CreateCancel", "tap CreateCancelConfirm", "wait 1");
+        Do("tap Create", "wait 1", "tap CreateCancel", "tap CreateCancelConfirm", "wait 1");
         Assert.Equal(0, Counter());
         Assert.Empty(errors);
     }

@@ -74,6 +74,9 @@ public class CreatorTests : SceneTest
     [Fact]
     public void QuestAndTimeLocksAndNewBadges()
     {
+        CreateElementData beads = CreateData.Instance.allDecos["Beads"];
+        beads.lockMinutes = 60;
+        beads.OnLoaded();
         StartGame();
         Do("wait 1", "tap Create", "wait 1", "tap CreateProtoButton-Glow");
         Assert.Contains("complete level 3", GameUtils.DeepChild<Text>(Find("QuestLockPanel"), "Description").text);
@@ -93,6 +96,8 @@ public class CreatorTests : SceneTest
         Do("tap CreateProtoButton-Galaxy", "wait 0.1");
         Assert.False(Active("CreateProtoPanel"));
         Assert.False(GameUtils.FindDeepChild(galaxy, "NewBadge").activeSelf);
+        Do("touch 13", "tap CreateProtoColorButton-None", "wait 1", "tap CreateDecoButton-Beads", "wait 0.1");
+        Assert.Matches("^00:57:5[0-9]$", Txt("ProtoNewTimer")); // a time-locked decoration
         Restart();
         Do("wait 1", "tap Create", "wait 1");
         Assert.False(GameUtils.FindDeepChild(Find("CreateProtoButton-Galaxy"), "NewBadge").activeSelf);
