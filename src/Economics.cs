@@ -176,7 +176,7 @@ public class Economics : MonoBehaviour {
         // Spreads the total unlock cost over all quest levels, plus INITIAL_CREDIT_LEVELS. Total
         // 250 over 50 levels pays 250/50 + 1 = 6 per quest; division is integer, so 260 also gives
         // 6. The level count must not be zero.
-        QuestLevelCredits = Mathf.CeilToInt((float)(totalCost/questSteps + INITIAL_CREDIT_LEVELS));
+        QuestLevelCredits = Mathf.CeilToInt(totalCost/questSteps + INITIAL_CREDIT_LEVELS);
         // A fresh save starts with one quest reward's worth of credits.
         Credits = PlayerPrefs.GetInt("credits", QuestLevelCredits);
 

@@ -537,7 +537,7 @@ public class QuestManager : MonoBehaviour
 		if (correctButton != null) {
 			// A copy of the correct button is placed over the real one, at the same world position
 			// and scale, inside the overlay. This lets it draw above the dimming.
-			var clone = Instantiate(correctButton) as CreateElementButton;
+			var clone = Instantiate(correctButton);
 			clone.ShowTutorialBG = true;
 			clone.transform.SetParent(Clones);
 			clone.transform.position = correctButton.transform.position;
@@ -1788,7 +1788,7 @@ public class QuestManager : MonoBehaviour
 		List<CreateElementData> protos = CreateData.Instance.protos;
 		var baseButton = GameUtils.FindDeepChild (MainPanel, "QuestProtoButtonBase");
 		foreach (CreateElementData proto in protos) {
-			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent) as GameObject;
+			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent);
 			o.GetComponent<CreateElementButton> ().SetElementData (proto, "QuestProtoButton");
 		}
 
@@ -1799,7 +1799,7 @@ public class QuestManager : MonoBehaviour
 		List<CreateColorData> protoColors = CreateData.Instance.protoColors;
 		var baseButton = GameUtils.FindDeepChild (MainPanel, "QuestProtoColorButtonBase");
 		foreach (CreateColorData color in protoColors) {
-			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent) as GameObject;
+			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent);
 			o.GetComponent<CreateElementButton> ().SetColorData (color, "QuestProtoColorButton");
 			// Only the tutorial clone shows the tutorial background; see InitOnboardCR.
 			o.GetComponent<CreateElementButton>().ShowTutorialBG = false;
@@ -1812,7 +1812,7 @@ public class QuestManager : MonoBehaviour
 		List<CreateElementData> decos = CreateData.Instance.decos;
 		var baseButton = GameUtils.FindDeepChild (MainPanel, "QuestDecoButtonBase");
 		foreach (CreateElementData deco in decos) {
-			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent) as GameObject;
+			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent);
 			o.GetComponent<CreateElementButton> ().SetElementData (deco, "QuestDecoButton");
 			o.GetComponent<CreateElementButton>().ShowTutorialBG = false;
 		}
@@ -1824,7 +1824,7 @@ public class QuestManager : MonoBehaviour
 		List<CreateColorData> decoColors = CreateData.Instance.decoColors;
 		var baseButton = GameUtils.FindDeepChild (MainPanel, "QuestDecoColorButtonBase");
 		foreach (CreateColorData color in decoColors) {
-			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent) as GameObject;
+			GameObject o = GameObject.Instantiate (baseButton, baseButton.transform.parent);
 			o.GetComponent<CreateElementButton> ().SetColorData (color, "QuestDecoColorButton");
 		}
 
@@ -1837,7 +1837,7 @@ public class QuestManager : MonoBehaviour
 		// shadow and outline removed. Children named "D0"–"D2" are found again later through
 		// FindDeepChildren.
 		foreach (Transform previewDeco in baseParent.transform) {
-			var o = GameObject.Instantiate (previewDeco.gameObject) as GameObject;
+			var o = GameObject.Instantiate (previewDeco.gameObject);
 			o.name = previewDeco.name;
 			var rectTransform = o.GetComponent<RectTransform> ();
 			rectTransform.SetParent (previewDeco, false);

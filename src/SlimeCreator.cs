@@ -1732,7 +1732,7 @@ public class SlimeCreator : MonoBehaviour
   {
     var evtParams = new Dictionary<string, object>
     {
-      { "type", elemType.ToString() },
+      { "type", elemType },
       { "name", ced.elementName },
       { "cost", ced.cost },
       { "credits", Economics.Instance.Credits },
