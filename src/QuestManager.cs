@@ -954,7 +954,7 @@ public class QuestManager : MonoBehaviour
 			this.slimer.relativeMovementConstraint = .06f;
 			this.slimer.isFixedDuringSwipe = false;
 			this.slimer.physicsSpeed = Mathf.Max (oldPhysicsSpeed, .38f);
-			var MAX_ALPHA = SPLASH_FADE_OUT_TIME;
+			const float MAX_ALPHA = 0.6f;
 			Material colormat = Instantiate(Resources.Load("Materials/Spot", typeof(Material))) as Material;
 			var hsv = GameUtils.GetColorHSV (newColor);
 			// The spot is more saturated than the chosen colour and has its value remapped as
@@ -1002,7 +1002,7 @@ public class QuestManager : MonoBehaviour
 				if (GameUtils.isEditorLeftShift)
 					elapsed += 5;
 				{
-					var scale = Mathf.Lerp(4f, SPLASH_FADE_OUT_TIME, GameUtils.EaseSigmoid(elapsed / PART_DURATION, 3f, -1f));
+					var scale = Mathf.Lerp(4f, 0.6f, GameUtils.EaseSigmoid(elapsed / PART_DURATION, 3f, -1f));
 					colormat.mainTextureScale = new Vector2(scale, scale);
 					var offset = (1f-scale)*0.5f;
 					colormat.mainTextureOffset = new Vector2(offset, offset);
