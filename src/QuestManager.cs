@@ -1213,14 +1213,14 @@ public class QuestManager : MonoBehaviour
 		var decoAnswer = slimer.currentDecoIndex == 0 ? userAnswers.decoAnswer : userAnswers.decoAnswer2;
 		var decoColorAnswer = slimer.currentDecoIndex == 0 ? userAnswers.decoColorAnswer : userAnswers.decoColorAnswer2;
 		if (decoAnswer != "None") {
-			CreateColorData CreateCC = CreateData.Instance.allDecoColors [decoColorAnswer];
+			CreateColorData decoColor = CreateData.Instance.allDecoColors [decoColorAnswer];
 			// Auto colour is used only when the decoration supports it and the default colour was
 			// picked. Otherwise the chosen colours replace the RGB of up to 3 materials.
-			autoColor = CreateData.Instance.allDecos [decoAnswer].childAutoColor && CreateCC.defaultColor;
-			if (!CreateCC.defaultColor && slimer.CurDeco.childMaterials != null) {
+			autoColor = CreateData.Instance.allDecos [decoAnswer].childAutoColor && decoColor.defaultColor;
+			if (!decoColor.defaultColor && slimer.CurDeco.childMaterials != null) {
 				for (var i = 0; i < 3; i++) {
 					if (slimer.CurDeco.childMaterials.Length <= i) break;
-					Color c = CreateCC.colors [i];
+					Color c = decoColor.colors [i];
 					c.a = slimer.CurDeco.childMaterials [i].color.a;
 					slimer.CurDeco.childMaterials [i].color = c;
 				}
@@ -1541,7 +1541,7 @@ public class QuestManager : MonoBehaviour
 	}
 
 	private IEnumerator QuestFinalizeCR(bool shouldRevertState) {
-		string eventName1 = "QuestCancel";
+		string eventName = "QuestCancel";
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
 		parameters.Add("levelIndex", currentLevelIndex.ToString());
 		parameters.Add("levelName", currentLevelData.levelName);
@@ -1554,7 +1554,7 @@ public class QuestManager : MonoBehaviour
 		parameters.Add("decoColor2", userAnswers.decoColorAnswer2);
 		parameters.Add("time", levelTimer);
 		parameters.Add("previewPlayed", previewPlayed);
-		Slimer.AnalyticsEvent(eventName1, parameters);
+		Slimer.AnalyticsEvent(eventName, parameters);
 
 		this.transform.position = Vector3.zero;
 		MainPanel.GetComponent<CanvasGroup> ().interactable = false;

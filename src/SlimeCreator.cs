@@ -298,14 +298,14 @@ public class SlimeCreator : MonoBehaviour
     // Cache
     Material mat = GetComponent<MeshRenderer>().material;
 
-    float rmc = slimer.relativeMovementConstraint;
-    bool ifds = slimer.isFixedDuringSwipe;
-    float ps = slimer.physicsSpeed;
-    float rl = slimer.refractionLevel;
-    float aup = slimer.audioSlimeMove.pitch;
+    float oldRelativeMovementConstraint = slimer.relativeMovementConstraint;
+    bool oldIsFixedDuringSwipe = slimer.isFixedDuringSwipe;
+    float oldPhysicsSpeed = slimer.physicsSpeed;
+    float oldRefractionLevel = slimer.refractionLevel;
+    float oldAudioSlimeMovePitch = slimer.audioSlimeMove.pitch;
     float startPitch = slimer.audioSlimeMove.pitch * 0.8f;
-    float tf = slimer.tightnessFactor;
-    float nv = mat.GetFloat("_BumpScale");
+    float oldTightnessFactor = slimer.tightnessFactor;
+    float oldVerticalNormal = mat.GetFloat("_BumpScale");
     Vector3 pos = Vector3.zero;
 
     try
@@ -313,7 +313,7 @@ public class SlimeCreator : MonoBehaviour
       StirSlider.Set(0, false);
       StirExamplePanel.SetActive(true);
 
-      float startNormalValue = nv * 0.0f;
+      float startNormalValue = oldVerticalNormal * 0.0f;
       mat.SetFloat("_BumpScale", startNormalValue);
       slimer.audioSlimeMove.pitch = startPitch;
 
@@ -392,21 +392,21 @@ public class SlimeCreator : MonoBehaviour
           t += 5f;
         }
 
-        slimer.refractionLevel = Mathf.Lerp(1.2f, rl, t / PART_DURATION);
+        slimer.refractionLevel = Mathf.Lerp(1.2f, oldRefractionLevel, t / PART_DURATION);
         // Phase 2 stops half way between partFill and the rest position (z 0.8125). Phase 3
         // finishes at the rest position.
         transform.position = Vector3.Lerp(partFill, (pos + partFill) / 2, GameUtils.EaseSigmoid(t / PART_DURATION, 10f, 0.5f));
         // Pitch rises from 0.8× back to the cached pitch across phases 2 and 3. Phase 2 covers the
         // first half of that ramp.
-        slimer.audioSlimeMove.pitch = Mathf.Lerp(startPitch, aup, (t / PART_DURATION) / 2f);
-        mat.SetFloat("_BumpScale", Mathf.Lerp(startNormalValue, nv * 0.7f, t / PART_DURATION));
+        slimer.audioSlimeMove.pitch = Mathf.Lerp(startPitch, oldAudioSlimeMovePitch, (t / PART_DURATION) / 2f);
+        mat.SetFloat("_BumpScale", Mathf.Lerp(startNormalValue, oldVerticalNormal * 0.7f, t / PART_DURATION));
 
         StirSlider.Set((total) / duration, true);
         yield return null;
       }
 
-      mat.SetFloat("_BumpScale", nv);
-      slimer.refractionLevel = rl;
+      mat.SetFloat("_BumpScale", oldVerticalNormal);
+      slimer.refractionLevel = oldRefractionLevel;
 
       // Phase 3
       t = 0;
@@ -426,11 +426,11 @@ public class SlimeCreator : MonoBehaviour
 
         // Physics speed is floored at 0.38 while stirring, and finally restores the original
         // value.
-        slimer.physicsSpeed = Mathf.Lerp(1f, Mathf.Max(ps, 0.38f), t / PART_DURATION);
+        slimer.physicsSpeed = Mathf.Lerp(1f, Mathf.Max(oldPhysicsSpeed, 0.38f), t / PART_DURATION);
 
-        slimer.audioSlimeMove.pitch = Mathf.Lerp(startPitch, aup, 0.5f + (t / PART_DURATION) / 2f);
-        slimer.tightnessFactor = Mathf.Lerp(1f, tf, t / PART_DURATION);
-        mat.SetFloat("_BumpScale", Mathf.Lerp(nv * 0.7f, nv, t / PART_DURATION));
+        slimer.audioSlimeMove.pitch = Mathf.Lerp(startPitch, oldAudioSlimeMovePitch, 0.5f + (t / PART_DURATION) / 2f);
+        slimer.tightnessFactor = Mathf.Lerp(1f, oldTightnessFactor, t / PART_DURATION);
+        mat.SetFloat("_BumpScale", Mathf.Lerp(oldVerticalNormal * 0.7f, oldVerticalNormal, t / PART_DURATION));
         transform.position = Vector3.Lerp((pos + partFill) / 2, pos, GameUtils.EaseSigmoid(t / PART_DURATION, 10f, 0.5f));
 
         StirSlider.Set((total) / duration, true);
@@ -447,14 +447,14 @@ public class SlimeCreator : MonoBehaviour
     finally
     {
       // Restore
-      slimer.relativeMovementConstraint = rmc;
-      slimer.isFixedDuringSwipe = ifds;
-      slimer.physicsSpeed = ps;
-      slimer.refractionLevel = rl;
-      slimer.tightnessFactor = tf;
-      slimer.audioSlimeMove.pitch = aup;
+      slimer.relativeMovementConstraint = oldRelativeMovementConstraint;
+      slimer.isFixedDuringSwipe = oldIsFixedDuringSwipe;
+      slimer.physicsSpeed = oldPhysicsSpeed;
+      slimer.refractionLevel = oldRefractionLevel;
+      slimer.tightnessFactor = oldTightnessFactor;
+      slimer.audioSlimeMove.pitch = oldAudioSlimeMovePitch;
       transform.position = pos;
-      mat.SetFloat("_BumpScale", nv);
+      mat.SetFloat("_BumpScale", oldVerticalNormal);
       InitStirPanel(false);
 
       slimer.DisableFingers();
@@ -652,9 +652,9 @@ public class SlimeCreator : MonoBehaviour
   /// </summary>
   IEnumerator CreateColorWithAnimation(Color newColor, float duration)
   {
-    float rmc = slimer.relativeMovementConstraint;
-    float ps = slimer.physicsSpeed;
-    bool ifds = slimer.isFixedDuringSwipe;
+    float oldRelativeMovementConstraint = slimer.relativeMovementConstraint;
+    float oldPhysicsSpeed = slimer.physicsSpeed;
+    bool oldIsFixedDuringSwipe = slimer.isFixedDuringSwipe;
 
     try
     {
@@ -690,7 +690,7 @@ public class SlimeCreator : MonoBehaviour
 
       slimer.relativeMovementConstraint = 0.06f;
       slimer.isFixedDuringSwipe = false;
-      slimer.physicsSpeed = Mathf.Max(ps, 0.38f);
+      slimer.physicsSpeed = Mathf.Max(oldPhysicsSpeed, 0.38f);
       const float MAX_ALPHA = 0.6f;
 
       var colormat = Instantiate<Material>(Resources.Load<Material>("Materials/Spot"));
@@ -826,9 +826,9 @@ public class SlimeCreator : MonoBehaviour
     finally
     {
       // Restore
-      slimer.relativeMovementConstraint = rmc;
-      slimer.isFixedDuringSwipe = ifds;
-      slimer.physicsSpeed = ps;
+      slimer.relativeMovementConstraint = oldRelativeMovementConstraint;
+      slimer.isFixedDuringSwipe = oldIsFixedDuringSwipe;
+      slimer.physicsSpeed = oldPhysicsSpeed;
       InitStirPanel(false);
 
       if (IsActive)
@@ -1109,12 +1109,12 @@ public class SlimeCreator : MonoBehaviour
     slimer.audioSlimeStart.pitch *= pitchFactor;
     slimer.audioSlimeStop.pitch *= pitchFactor;
 
-    float rmc = slimer.relativeMovementConstraint;
-    bool ifds = slimer.isFixedDuringSwipe;
+    float oldRelativeMovementConstraint = slimer.relativeMovementConstraint;
+    bool oldIsFixedDuringSwipe = slimer.isFixedDuringSwipe;
     // Cached after the child adjustment above, so finally restores the lowered speed and the
     // finished slime keeps it.
-    float ps = slimer.physicsSpeed;
-    float fps = slimer.fingerPressStrength;
+    float oldPhysicsSpeed = slimer.physicsSpeed;
+    float oldFingerPressStrength = slimer.fingerPressStrength;
 
     try
     {
@@ -1162,7 +1162,7 @@ public class SlimeCreator : MonoBehaviour
       slimer.relativeMovementConstraint = 0.01f;
       slimer.fingerPressStrength = 0f;
 
-      slimer.physicsSpeed = Mathf.Max(ps, 0.38f);
+      slimer.physicsSpeed = Mathf.Max(oldPhysicsSpeed, 0.38f);
 
       slimer.isFixedDuringSwipe = false;
 
@@ -1252,10 +1252,10 @@ public class SlimeCreator : MonoBehaviour
     finally
     {
       // Restore
-      slimer.relativeMovementConstraint = rmc;
-      slimer.isFixedDuringSwipe = ifds;
-      slimer.physicsSpeed = ps;
-      slimer.fingerPressStrength = fps;
+      slimer.relativeMovementConstraint = oldRelativeMovementConstraint;
+      slimer.isFixedDuringSwipe = oldIsFixedDuringSwipe;
+      slimer.physicsSpeed = oldPhysicsSpeed;
+      slimer.fingerPressStrength = oldFingerPressStrength;
 
       InitStirPanel(false);
 
