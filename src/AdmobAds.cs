@@ -249,7 +249,7 @@ class AdmobAds : IAdNetwork
             {
                 if (AdManager.DEBUG_ADS_FORCE_SHOW)
                 {
-                    Debug.Log(">>> AM:" + "running callback");
+                    Debug.Log(">>> AM:running callback");
                 }
                 adData[type].callback(result);
                 adData[type].callback = null;

@@ -545,8 +545,7 @@ public class QuestManager : MonoBehaviour
 			SetWorldPosByRectTransformCenter(ArrowAnchor.transform,
 				clone.GetComponent<RectTransform>());
 		} else {
-			Debug.LogError("Cant" +
-				" find correct button to clone.");
+			Debug.LogError("Cant find correct button to clone.");
 		}
 		// The arrow stays hidden for SPLASH_SHOW_TIME (3 s), then fades in over
 		// SPLASH_FADE_OUT_TIME (0.6 s).
